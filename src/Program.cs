@@ -13,7 +13,7 @@ using System.Diagnostics;
 
 internal class Program
 {
-    static void bp(string[] args)
+    static void Main(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions
         {

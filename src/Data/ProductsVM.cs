@@ -1,5 +1,4 @@
 using Allanor.RecoveryTool.Components.SharedComponents;
-using Allanor.RecoveryTool.Data.Http;
 using Microsoft.Extensions.FileSystemGlobbing;
 using static System.Net.Mime.MediaTypeNames;
 

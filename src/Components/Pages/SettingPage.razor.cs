@@ -46,7 +46,7 @@ namespace Allanor.RecoveryTool.Components.Pages
                     // The read limit is set to the file's own size, so the stream accepts files of
                     // any size.
                     using var stream = browserFile.OpenReadStream(browserFile.Size);
-                    _selectedCatalogPath = await FileUtilities.SaveAndGetUniqueNamedFilePathAsync(stream: stream, filePathOrDirectoryName: "Catalogs", fileExtension: "zip");
+                    _selectedCatalogPath = await FileUtilities.SaveAndGetUniqueNamedFilePathAsync(stream: stream, prefix: "Catalogs", extension: "zip");
                 }
                 catch (Exception ex)
                 {
