@@ -1,4 +1,6 @@
 using Allanor.RecoveryTool.Services;
+using Blazored.Modal;
+using Blazored.Toast;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -16,8 +18,12 @@ public static class Devices
 
     public static ServiceProvider Services()
     {
+        return AddProgramServices(new ServiceCollection()).BuildServiceProvider();
+    }
+
+    public static IServiceCollection AddProgramServices(IServiceCollection services)
+    {
         _ = Store;
-        var services = new ServiceCollection();
         services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
         services.AddLogging();
         services.AddLocalization(options => options.ResourcesPath = "Resources");
@@ -25,6 +31,8 @@ public static class Devices
         services.AddSingleton<DiscoveryService>();
         services.AddSingleton<FirmwareUpdateService>();
         services.AddSingleton<NetworkInterfaceUpdateService>();
-        return services.BuildServiceProvider();
+        services.AddBlazoredModal();
+        services.AddBlazoredToast();
+        return services;
     }
 }

@@ -69,8 +69,8 @@ namespace Allanor.RecoveryTool.Components.Pages
                 default:
                     {
                         // Any other column is ordered by the raw value of the property with the
-                        // same name.
-                        if (isSortedAscending)
+                        // same name; as in SortingGridHelper, false sorts ascending.
+                        if (!isSortedAscending)
                             productVMs =
                                 productVMs.OrderBy(x => x.GetType().GetProperty(columnName)
                                 .GetValue(x, null));
