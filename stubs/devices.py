@@ -198,10 +198,10 @@ class Devices:
             if block == transfer["next"] & 0xFFFF:
                 transfer["data"] += packet[4:]
                 transfer["next"] += 1
-            device.tftp_socket.sendto(struct.pack(">HH", TFTP_ACK, block), sender)
             if len(packet) - 4 < transfer["blksize"]:
                 with open(os.path.join(self.store, device.id + ".bin"), "wb") as stored:
                     stored.write(transfer["data"])
+            device.tftp_socket.sendto(struct.pack(">HH", TFTP_ACK, block), sender)
 
 
 class EnableHandler(http.server.BaseHTTPRequestHandler):
