@@ -32,12 +32,12 @@ TFTP_WRQ, TFTP_DATA, TFTP_ACK, TFTP_ERROR, TFTP_OACK = 2, 3, 4, 5, 6
 
 
 class Device:
-    def __init__(self, mac, address, code, name, type_name, serial, password="", dhcp=False):
+    def __init__(self, mac, address, code, name, type_name, serial, password=""):
         self.mac = bytes.fromhex(mac.replace(":", ""))
         self.address = address
         self.mask = "255.255.255.0"
         self.gateway = address.rsplit(".", 1)[0] + ".1"
-        self.dhcp = dhcp
+        self.dhcp = False
         self.code = code
         self.name = name
         self.type_name = type_name
@@ -63,7 +63,7 @@ DEVICES = [
     Device("02:00:00:00:01:02", "10.77.0.40", 113, "Network device", "AirXroad_FW113_2.1.0_bin", "SN-C002"),
     Device("02:00:00:00:01:03", "10.77.0.41", 113, "Locked network device", "AirXroad_FW113_2.1.0_bin", "SN-C003", "admin1"),
     Device("02:00:00:00:01:04", "10.77.0.42", 113, "Locked device", "AirXroad_FW113_2.1.0_bin", "SN-C004", "admin1"),
-    Device("02:00:00:00:01:05", "10.77.0.43", 113, "DHCP device", "AirXroad_FW113_2.1.0_bin", "SN-C005", dhcp=True),
+    Device("02:00:00:00:01:05", "10.77.0.43", 113, "DHCP device", "AirXroad_FW113_2.1.0_bin", "SN-C005"),
 ]
 
 

@@ -4,10 +4,10 @@ using System.ComponentModel.DataAnnotations;
 namespace Allanor.RecoveryTool.Data
 {
     /// <summary>
-    /// This class does not implement IValidatableObject. Validate runs only where it is called
-    /// directly.
+    /// The validation framework calls Validate through IValidatableObject, so the form's
+    /// DataAnnotationsValidator applies these rules.
     /// </summary>
-    public class NetworkInterfaceUpdateVM
+    public class NetworkInterfaceUpdateVM : IValidatableObject
     {
 
         private IStringLocalizer _localize { get; set; }
