@@ -1,4 +1,5 @@
 using Allanor.RecoveryTool.Components.Layout;
+using Allanor.RecoveryTool.Components.SharedComponents;
 using Blazored.Modal;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -42,9 +43,9 @@ public class Routes : Microsoft.AspNetCore.Components.ComponentBase
             }));
             routerBuilder.AddAttribute(14, "NotFound", (RenderFragment)(notFoundBuilder =>
             {
-                // Unknown routes render a PageNotFound element.
-                notFoundBuilder.OpenElement(15, "PageNotFound");
-                notFoundBuilder.CloseElement();
+                // Unknown routes open PageNotFound, which sends them to the home page.
+                notFoundBuilder.OpenComponent<PageNotFound>(15);
+                notFoundBuilder.CloseComponent();
             }));
             routerBuilder.CloseComponent();
         }));

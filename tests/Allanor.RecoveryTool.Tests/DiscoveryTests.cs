@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Allanor.RecoveryTool.Tests;
 
+[Collection("Catalog")]
 public class DiscoveryTests
 {
     [Fact]
