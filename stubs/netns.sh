@@ -60,6 +60,7 @@ case "${1:-}" in
     dotnet publish src -c Release -o publish
     up
     trap down EXIT
+    trap 'exit 1' INT TERM
     ip netns exec "$APP_NS" ./publish/Allanor.RecoveryTool > "$STORE/app.log" 2>&1 &
     until grep -q "Now listening on" "$STORE/app.log"; do sleep 0.5; done
     echo "The recovery tool listens on $(grep -o 'http://[^ ]*' "$STORE/app.log" | head -1) inside the network namespace $APP_NS."
