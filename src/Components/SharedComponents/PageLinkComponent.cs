@@ -26,7 +26,7 @@ namespace Allanor.RecoveryTool.Components.SharedComponents
         private int _currentPage;
         private int _total;
 
-        private int PageCount => Math.Max(1, (Total + PageSize - 1) / Math.Max(1, PageSize));
+        private int PageCount => Math.Max(1, (Total + PageSize - 1) / PageSize);
 
         protected override void OnParametersSet()
         {
