@@ -3,6 +3,16 @@ using System.Text.RegularExpressions;
 
 namespace Allanor.RecoveryTool.Tests;
 
+/// <summary>
+/// The program picks its UDP listening ports from 11000 up, as the tests' own discoveries do in
+/// this process: it runs while no other test does.
+/// </summary>
+[CollectionDefinition(nameof(StartTests), DisableParallelization = true)]
+public class StartTestsCollection
+{
+}
+
+[Collection(nameof(StartTests))]
 public class StartTests
 {
     /// <summary>
