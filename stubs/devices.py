@@ -4,7 +4,8 @@
 One process plays several devices, written from the tool's own callers (LocalRequestHandler,
 UdapDatagram, UcpDatagram, NetworkInterfaceUpdateService, TFTPSession):
 - UDAP on UDP 17784: discover (method 1), get IP (2) and set IP (3) with the hash-challenge password;
-- TFTP on port 69 of each device's address: a write request with options, the file kept in --store;
+- TFTP on port 69 of each device's address: a write request with options, answered from a new
+  transfer port as TFTP servers do, the file kept in --store;
 - HTTP on port 80: GET /tftp_enable.cgi?pwd=X, which opens TFTP on a device that is not in
   emergency mode.
 It runs as root in the devices' network namespace that stubs/netns.sh makes, and puts each device's
@@ -46,7 +47,7 @@ class Device:
         self.hash_code = b""
         self.tftp_enabled = code == 0
         self.tftp_socket = None
-        self.transfers = {}
+        self.transfer_sockets = []
 
     @property
     def id(self):
@@ -95,9 +96,11 @@ class Devices:
             self.take_address(device, device.address)
 
     def take_address(self, device, address):
+        for old in ([device.tftp_socket] if device.tftp_socket else []) + device.transfer_sockets:
+            self.selector.unregister(old)
+            old.close()
+        device.transfer_sockets = []
         if device.tftp_socket:
-            self.selector.unregister(device.tftp_socket)
-            device.tftp_socket.close()
             if not any(other is not device and other.address == device.address for other in DEVICES):
                 subprocess.run(["ip", "addr", "del", device.address + "/32", "dev", self.iface], check=False)
         device.address = address
@@ -105,7 +108,7 @@ class Devices:
         device.tftp_socket = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
         device.tftp_socket.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
         device.tftp_socket.bind((address, 69))
-        self.selector.register(device.tftp_socket, selectors.EVENT_READ, device)
+        self.selector.register(device.tftp_socket, selectors.EVENT_READ, (device, None))
 
     def run(self):
         print("devices ready: " + ", ".join(d.address for d in DEVICES), flush=True)
@@ -115,7 +118,7 @@ class Devices:
                 if key.data is None:
                     self.on_udap(packet)
                 else:
-                    self.on_tftp(key.data, packet, sender)
+                    self.on_tftp(*key.data, key.fileobj, packet, sender)
 
     # UDAP: 20-byte header (destination, source, sequence, type) then the UCP payload.
     def on_udap(self, packet):
@@ -180,20 +183,23 @@ class Devices:
         self.udap.sendto(header + ucp, reply_to)
 
     # TFTP write requests (RFC 1350) with the blksize, tsize and timeout options (RFC 2347-2349).
-    def on_tftp(self, device, packet, sender):
+    # Port 69 takes the request; the rest of the transfer goes through a new port of the device.
+    def on_tftp(self, device, transfer, sock, packet, sender):
         opcode = struct.unpack(">H", packet[0:2])[0]
-        if opcode == TFTP_WRQ:
+        if opcode == TFTP_WRQ and transfer is None:
             if not device.tftp_enabled:
-                device.tftp_socket.sendto(struct.pack(">HH", TFTP_ERROR, 2) + b"TFTP not enabled\x00", sender)
+                sock.sendto(struct.pack(">HH", TFTP_ERROR, 2) + b"TFTP not enabled\x00", sender)
                 return
             fields = packet[2:].split(b"\x00")
             options = dict(zip(fields[2:-1:2], fields[3:-1:2]))
-            transfer = {"blksize": int(options.get(b"blksize", b"512")), "next": 1, "data": bytearray()}
-            device.transfers[sender] = transfer
+            transfer = {"blksize": int(options.get(b"blksize", b"512")), "next": 1, "data": bytearray(), "client": sender}
+            transfer_socket = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
+            transfer_socket.bind((device.address, 0))
+            device.transfer_sockets.append(transfer_socket)
+            self.selector.register(transfer_socket, selectors.EVENT_READ, (device, transfer))
             accepted = b"".join(name + b"\x00" + value + b"\x00" for name, value in options.items())
-            device.tftp_socket.sendto(struct.pack(">H", TFTP_OACK) + accepted, sender)
-        elif opcode == TFTP_DATA and sender in device.transfers:
-            transfer = device.transfers[sender]
+            transfer_socket.sendto(struct.pack(">H", TFTP_OACK) + accepted, sender)
+        elif opcode == TFTP_DATA and transfer is not None and sender == transfer["client"]:
             block = struct.unpack(">H", packet[2:4])[0]
             if block == transfer["next"] & 0xFFFF:
                 transfer["data"] += packet[4:]
@@ -201,7 +207,7 @@ class Devices:
             if len(packet) - 4 < transfer["blksize"]:
                 with open(os.path.join(self.store, device.id + ".bin"), "wb") as stored:
                     stored.write(transfer["data"])
-            device.tftp_socket.sendto(struct.pack(">HH", TFTP_ACK, block), sender)
+            sock.sendto(struct.pack(">HH", TFTP_ACK, block), sender)
 
 
 class EnableHandler(http.server.BaseHTTPRequestHandler):

@@ -21,7 +21,9 @@ namespace Allanor.RecoveryTool.Tools
         /// <returns>>Returns True if the string is valid IPv4 address , otherwise False.</returns>
         public static bool IsIPv4AddressValid(string ipv4Address)
         {
-            return !string.IsNullOrEmpty(ipv4Address) && IPAddress.TryParse(ipv4Address, out var address) && address.AddressFamily == AddressFamily.InterNetwork;
+            // IPAddress.TryParse also takes shortened forms such as "10.77.0" (read as 10.77.0.0),
+            // so the four dotted parts are required too.
+            return !string.IsNullOrEmpty(ipv4Address) && ipv4Address.Split('.').Length == 4 && IPAddress.TryParse(ipv4Address, out var address) && address.AddressFamily == AddressFamily.InterNetwork;
 
         }
         /// <summary>

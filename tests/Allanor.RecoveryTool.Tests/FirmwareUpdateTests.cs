@@ -1,3 +1,4 @@
+using System.Net;
 using Allanor.RecoveryTool.Components.UpdateComponents;
 using Allanor.RecoveryTool.Data;
 using Allanor.RecoveryTool.Data.Udap;
@@ -38,5 +39,7 @@ public class FirmwareUpdateTests
 
         Assert.Equal("Success", await SendAsync(product, Firmware("secret")));
         Assert.Equal(_firmware, File.ReadAllBytes(Path.Combine(Devices.Store, product.Id + ".bin")));
+        // The product's certificate is accepted for its own requests, not for the whole process.
+        Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
     }
 }

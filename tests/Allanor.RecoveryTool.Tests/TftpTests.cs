@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Allanor.RecoveryTool.Tools.Tftp;
 
 namespace Allanor.RecoveryTool.Tests;
@@ -16,9 +18,34 @@ public class TftpTests
         string error = "";
 
         // Out of emergency mode, the locked device refuses TFTP until tftp_enable.cgi opens it.
-        session.Transfer(new TftpFirmwareUpdateRequest { ProductIPAddress = "10.77.0.42", DataPath = file, IsProductInEmergencyUpgrade = true }, ref error);
+        bool transferred = session.Transfer(new TftpFirmwareUpdateRequest { ProductIPAddress = "10.77.0.42", DataPath = file, IsProductInEmergencyUpgrade = true }, ref error);
 
         Assert.Equal(((short)2, "TFTP not enabled"), failure);
+        Assert.False(transferred);
+    }
+
+    [Fact]
+    public async Task ATransferWhoseLastBlockGoesUnansweredFails()
+    {
+        _ = Devices.Store;
+        string file = Path.GetTempFileName();
+        File.WriteAllBytes(file, new byte[2000]);
+        // A device that goes silent after the first of the two blocks, as when it loses power.
+        using var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 69));
+        var silentDevice = Task.Run(async () =>
+        {
+            var request = await device.ReceiveAsync();
+            await device.SendAsync(new byte[] { 0, 6 }, request.RemoteEndPoint);
+            var firstBlock = await device.ReceiveAsync();
+            await device.SendAsync(new byte[] { 0, 4, 0, 1 }, firstBlock.RemoteEndPoint);
+        });
+        var session = new TFTPSession { TimeOut = 1 };
+        bool finished = false;
+        session.TransferFinished += () => finished = true;
+
+        Assert.False(session.Put(file, "", IPAddress.Loopback));
+        Assert.False(finished);
+        await silentDevice;
     }
 
     [Fact]

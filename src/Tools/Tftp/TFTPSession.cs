@@ -170,7 +170,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                 socket.ReceiveTimeout = Timeout * 1000;
                 socket.SendTo(sendBytes, endPoint);
                 socket.ReceiveFrom(receivedBytes, ref endPoint2);
-                iPEndPoint.Port = remoteEndPoint.Port;
+                iPEndPoint.Port = ((IPEndPoint)endPoint2).Port;
                 flag = false;
                 this.Connected?.Invoke();
                 for (; ; )
@@ -205,13 +205,15 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                                             num = blockNumber[0] * 256 + blockNumber[1];
                                             socket.SendTo(sendBytes, endPoint);
                                             socket.ReceiveFrom(receivedBytes, ref endPoint2);
-                                            iPEndPoint.Port = remoteEndPoint.Port;
+                                            iPEndPoint.Port = ((IPEndPoint)endPoint2).Port;
                                             if (receivedBytes[1] == 5)
                                             {
                                                 ErrorPacket errorPacket = _packetReader.ReadError(receivedBytes);
+                                                binaryReader.Close();
+                                                socket.Close();
                                                 TransferFailed?.Invoke(errorPacket.Code, errorPacket.Message);
                                                 Disconnected?.Invoke();
-                                                break;
+                                                return false;
                                             }
                                         }
                                         catch
@@ -221,7 +223,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                                             socket.Close();
                                             TransferFailed?.Invoke(errorPacket.Code, errorPacket.Message);
                                             Disconnected?.Invoke();
-                                            break;
+                                            return false;
                                         }
                                     }
                                     while (!_packetReader.CompareBlocks(sendBytes, receivedBytes));
@@ -270,7 +272,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                     num = blockNumber[0] * 256 + blockNumber[1];
                     socket.SendTo(sendBytes, endPoint);
                     socket.ReceiveFrom(receivedBytes, ref endPoint2);
-                    iPEndPoint.Port = remoteEndPoint.Port;
+                    iPEndPoint.Port = ((IPEndPoint)endPoint2).Port;
                 }
                 try
                 {
@@ -301,7 +303,9 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                 Disconnected?.Invoke();
                 return false;
             }
-            return true;
+            // Reached only when the transfer was canceled or stopped on a socket error without a
+            // code: it did not complete.
+            return false;
         }
 
 
@@ -328,7 +332,6 @@ namespace Allanor.RecoveryTool.Tools.Tftp
         }
         public bool Transfer(TftpFirmwareUpdateRequest tftpFirmwareUpdateRequest, ref string MsgError)
         {
-            WebResponse responseReboot;
             string res = "";
             HttpWebRequest webReq;
 
@@ -345,7 +348,6 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                     md5_password = NetworkTools.ByteArrayToHex(ref hash1);
 
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-                    System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
 
                     if (TestHttps(tftpFirmwareUpdateRequest.ProductIPAddress))
                     {
@@ -357,11 +359,14 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                     }
 
                     webReq.Timeout = 5000;
+                    // The product's own certificate is accepted for this request only; other
+                    // connections of the process keep the default validation.
+                    webReq.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
 
-                    responseReboot = webReq.GetResponse();
+                    using WebResponse responseReboot = webReq.GetResponse();
 
                     Stream RecStream = responseReboot.GetResponseStream();
-                    StreamReader sr = new StreamReader(RecStream, Encoding.UTF8);
+                    using StreamReader sr = new StreamReader(RecStream, Encoding.UTF8);
 
                     res = sr.ReadToEnd();
                     Thread.Sleep(5000);
@@ -384,7 +389,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                     transferOptions.RemoteFilename = "";
                     transferOptions.Host = IPAddress.Parse(tftpFirmwareUpdateRequest.ProductIPAddress);
                     transferOptions.Action = TransferType.Put;
-                    Put(transferOptions);
+                    Ret = Put(transferOptions);
                 }
 
 
@@ -420,11 +425,11 @@ namespace Allanor.RecoveryTool.Tools.Tftp
             try
             {
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-                System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
 
                 var webReq = (HttpWebRequest)HttpWebRequest.Create(new Uri(@"https://" + productIPAddress));
+                webReq.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return true; };
                 webReq.Timeout = 2500;
-                WebResponse responseReboot = webReq.GetResponse();
+                using WebResponse responseReboot = webReq.GetResponse();
 
                 return true;
             }
