@@ -65,21 +65,49 @@ public class NetworkUpdateTests
         Assert.Equal(("Success", "10.77.0.43", true), (products[0].StateDetails, products[0].NewIPAddress, products[0].IsDhcpEnabled));
     }
 
+    private static IRenderedComponent<NetworkInterfaceUpdateComponent> Form(BunitContext context)
+    {
+        Devices.AddProgramServices(context.Services);
+        var products = Enumerable.Range(1, 3).Select(n => new ProductVM(new LocalDiscoveredItem { Id = $"{n}", IPAddress = $"10.77.0.{n}" })).ToArray();
+        return context.Render<NetworkInterfaceUpdateComponent>(parameters => parameters.Add(p => p.Products, products));
+    }
+
     [Fact]
     public void TheFormHandsOutAddressesByTheIncrementSkippingTheEndsOfEachOctet()
     {
         using var context = new BunitContext();
-        Devices.AddProgramServices(context.Services);
-        var products = Enumerable.Range(1, 3).Select(n => new ProductVM(new LocalDiscoveredItem { Id = $"{n}", IPAddress = $"10.77.0.{n}" })).ToArray();
-        var form = context.Render<NetworkInterfaceUpdateComponent>(parameters => parameters.Add(p => p.Products, products));
+        var form = Form(context);
 
         form.Find("#dhcpOptionInput").Change(false);
         form.Find("#incrementInput").Change("2");
         form.Find("#newIPAddressInput").Input("10.77.0.250");
         Assert.Equal(new[] { "10.77.0.250", "10.77.0.252", "10.77.1.1" }, form.FindAll("tbody tr").Select(row => row.Children[5].TextContent));
 
+        // The selected rows keep consecutive addresses in row order.
+        form.FindAll("tbody tr")[0].QuerySelector("input")!.Change(false);
+        Assert.Equal(new[] { "10.77.0.250", "10.77.0.252" }, form.FindAll("tbody tr").Skip(1).Select(row => row.Children[5].TextContent));
+
         form.Find("#incrementInput").Change("0");
         form.Find("button[type=submit]").Click();
         Assert.Contains("Increment must be a positive value", form.Find(".validation-errors").TextContent);
+    }
+
+    [Fact]
+    public void RowsMoveOnlyWhenARowOfTheTableIsDroppedOnAnother()
+    {
+        using var context = new BunitContext();
+        var form = Form(context);
+        List<string> Ids() => form.FindAll("tbody tr").Select(row => row.Children[2].TextContent).ToList();
+
+        // Something dragged from outside the table, before and after a row's drag that ends elsewhere.
+        form.FindAll("tbody tr")[2].Drop();
+        form.FindAll("tbody tr")[0].DragStart();
+        form.FindAll("tbody tr")[0].DragEnd();
+        form.FindAll("tbody tr")[2].Drop();
+        Assert.Equal(new[] { "1", "2", "3" }, Ids());
+
+        form.FindAll("tbody tr")[2].DragStart();
+        form.FindAll("tbody tr")[0].Drop();
+        Assert.Equal(new[] { "3", "1", "2" }, Ids());
     }
 }

@@ -92,6 +92,8 @@ public class ProductsPageTests : BunitContext
         _app.WaitForAssertion(() => Assert.Equal(("firmware.bin", false),
             (_app.Find(".modal-body .custom-file-label").TextContent, _app.Find(".modal-body button[type=submit]").HasAttribute("disabled"))));
         _app.Find(".modal-body button[type=submit]").Click();
+        // While the devices receive the file, another one cannot be picked in its place.
+        Assert.True(_app.Find(".modal-body input[type=file]").HasAttribute("disabled"));
 
         _app.WaitForAssertion(() => Assert.Equal(new[] { "Success", "Success" }, _app.FindAll(".modal-body tbody tr").Select(row => row.Children[6].TextContent)),
             TimeSpan.FromSeconds(30));
@@ -107,6 +109,8 @@ public class ProductsPageTests : BunitContext
 
         _app.Find("#newIPAddressInput").Input("10.77.0");
         Assert.Contains("Invalid IP address format.", _app.Find(".modal-body .error-message").TextContent);
+        // A valid gateway typed afterwards leaves the start address in error.
+        _app.Find("#newGatewayInput").Input("10.77.0.1");
         _app.Find(".modal-body button[type=submit]").Click();
         _app.WaitForAssertion(() => Assert.Contains("You have to specify a valid configuration", _app.Markup));
     }

@@ -1,6 +1,9 @@
+using Allanor.RecoveryTool.Components.SharedComponents;
 using Allanor.RecoveryTool.Data;
 using Allanor.RecoveryTool.Data.Udap;
 using Allanor.RecoveryTool.Helpers;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Allanor.RecoveryTool.Tests;
 
@@ -30,5 +33,16 @@ public class SortingGridHelperTests
         var firmwares = new[] { "b.x.2", "a.x.10", "a.x.9" }.Select(f => Product(firmwareId: f));
         Assert.Equal(new[] { "a.x.9", "a.x.10", "b.x.2" },
             SortingGridHelper.SortByFirmware(false, firmwares).Select(p => p.FirmwareId));
+    }
+
+    [Fact]
+    public void ThePagedGridRendersNoRowBeforeItsItemsAreSupplied()
+    {
+        using var context = new BunitContext();
+        context.Services.AddLocalization();
+
+        var grid = context.Render<SortingGrid<ProductVM>>(parameters => parameters.Add(p => p.IsPagingEnabled, true).Add(p => p.PageSize, 20));
+
+        Assert.Empty(grid.FindAll("tbody tr"));
     }
 }

@@ -104,8 +104,8 @@ public class SortingGrid<TItem> : ComponentBase
 			}
 
 			// CurrentPage is zero-based. For example, page 2 with size 10 skips 20 items and shows
-			// items 21 to 30.
-			return Items!
+			// items 21 to 30. Items stays null until the parent supplies them.
+			return Items?
 				.Skip(CurrentPage * PageSize)
 				.Take(PageSize);
 		}
@@ -325,7 +325,7 @@ public class SortingGrid<TItem> : ComponentBase
 		__builder.CloseElement();
 		__builder.AddMarkupContent(32, "\r\n        ");
 		__builder.OpenElement(33, "tbody");
-		foreach (var item in CurrentSortedDisplayedItems!)
+		foreach (var item in CurrentSortedDisplayedItems ?? Enumerable.Empty<TItem>())
 		{
 			__builder.AddContent(34, SortingGridRowRender!(item));
 		}

@@ -58,13 +58,20 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
                     await InvokeAsync(StateHasChanged);
                 };
 
-                // The handler is attached only for this run and detached afterwards, so later
-                // status events from the shared service do not re-render this component.
+                // The handler is attached only for this run and detached afterwards, even when the
+                // run throws, so later status events from the shared service do not re-render this
+                // component.
                 _firmwareUpdateService.UpdateStatusUpdated += UpdateHandler;
-                // Only rows ticked at the moment of submission are sent. ToList takes a snapshot,
-                // so ticking or unticking during the run does not change the batch.
-                await _firmwareUpdateService.SendUpdateRequestsAsync(_productUpdateVMs.Where(pu => pu.IsSelected == true).ToList(), _firmwareUpdateVM);
-                _firmwareUpdateService.UpdateStatusUpdated -= UpdateHandler;
+                try
+                {
+                    // Only rows ticked at the moment of submission are sent. ToList takes a
+                    // snapshot, so ticking or unticking during the run does not change the batch.
+                    await _firmwareUpdateService.SendUpdateRequestsAsync(_productUpdateVMs.Where(pu => pu.IsSelected == true).ToList(), _firmwareUpdateVM);
+                }
+                finally
+                {
+                    _firmwareUpdateService.UpdateStatusUpdated -= UpdateHandler;
+                }
             }
         }
 
@@ -226,9 +233,9 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             builder.AddComponentParameter(122, "class", "custom-file-input");
             builder.AddComponentParameter(123, "aria-describedby", "inputGroupFileAddon01");
             builder.AddComponentParameter(124, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnFileSelection));
-            // The picker is locked while a save is running, so a second selection cannot delete or
-            // replace the file mid-write.
-            builder.AddComponentParameter(125, "disabled", _isSelectionInProgress);
+            // The picker is locked while a save or an update is running, so a second selection
+            // cannot delete or replace the file mid-write or while the devices receive it.
+            builder.AddComponentParameter(125, "disabled", _isSelectionInProgress || _isUpdateInProgress);
             builder.CloseComponent();
 
             builder.OpenElement(126, "label");

@@ -23,9 +23,10 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
         [Inject] private NetworkInterfaceUpdateService _networkInterfaceUpdateService { get; set; }
 
         private bool _hasError;
+        private readonly HashSet<string> _inputsInError = new HashSet<string>();
         private bool _isAllSelected;
 
-        private ProductUpdateVM _dragFromProductUpdateVM;
+        private ProductUpdateVM? _dragFromProductUpdateVM;
         private NetworkInterfaceUpdateVM _networkInterfaceUpdateVM;
         /// <summary>
         /// The default network values are taken from the first row. DHCP starts switched on, so
@@ -59,12 +60,20 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
         }
 
         /// <summary>
-        /// All three address inputs report into this one flag, so it holds the value from whichever
-        /// input reported most recently.
+        /// Each of the three address inputs reports under its own id, so the flag stays set while
+        /// any of them is in error, whichever reported last.
         /// </summary>
-        private void OnHasErrorChanged(bool hasError)
+        private void OnHasErrorChanged(string inputId, bool hasError)
         {
-            _hasError = hasError;
+            if (hasError)
+            {
+                _inputsInError.Add(inputId);
+            }
+            else
+            {
+                _inputsInError.Remove(inputId);
+            }
+            _hasError = _inputsInError.Count > 0;
         }
 
         // Events related to IP Address range input fields
@@ -198,8 +207,9 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
         private void OnContainerDrop(DragEventArgs e, ProductUpdateVM dropto)
         {
             dropto.CssClass = "";
-            // Dropping a row onto itself leaves the order and the form values unchanged.
-            if (_dragFromProductUpdateVM == dropto)
+            // Dropping a row onto itself, or dropping something that is not a row of this table
+            // being dragged, leaves the order and the form values unchanged.
+            if (_dragFromProductUpdateVM == dropto || _dragFromProductUpdateVM == null)
             {
                 return;
             }
@@ -229,11 +239,17 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
 
         /// <summary>
         /// Records the dragged row. OnContainerDrop relies on this being set by a dragstart earlier
-        /// in the same drag.
+        /// in the same drag; the drag's end clears it, so a later drop from outside the table
+        /// finds no row.
         /// </summary>
         private void OnItemDragStart(DragEventArgs e, ProductUpdateVM dragfrom)
         {
             _dragFromProductUpdateVM = dragfrom;
+        }
+
+        private void OnItemDragEnd(DragEventArgs e)
+        {
+            _dragFromProductUpdateVM = null;
         }
 
         /// <summary>
@@ -272,13 +288,16 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             };
 
             _networkInterfaceUpdateService.UpdateStatusUpdated += UpdateHandler;
-
-            await _networkInterfaceUpdateService.SendUpdateRequestsAsync(selectedProductsToUpdate, _networkInterfaceUpdateVM);
-
-            // The handler is removed once the service call completes, so later updates from the
-            // shared service do not re-render this component. If the call throws, this line is not
-            // reached.
-            _networkInterfaceUpdateService.UpdateStatusUpdated -= UpdateHandler;
+            try
+            {
+                await _networkInterfaceUpdateService.SendUpdateRequestsAsync(selectedProductsToUpdate, _networkInterfaceUpdateVM);
+            }
+            finally
+            {
+                // The handler is removed once the service call ends, even when it throws, so later
+                // updates from the shared service do not re-render this component.
+                _networkInterfaceUpdateService.UpdateStatusUpdated -= UpdateHandler;
+            }
         }
 
         private string GetGateway(string ipAddress)
@@ -305,6 +324,7 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             {
                 productUpdateVM.IsSelected = _isAllSelected;
             }
+            RefreshIPAddressAssociations();
             StateHasChanged();
         }
 
@@ -374,7 +394,7 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             builder.AddComponentParameter(36, "CssId", "newIPAddressInput");
             builder.AddComponentParameter(37, "CssClass", "form-control");
             builder.AddComponentParameter(38, "IsDisabled", _networkInterfaceUpdateVM.IsDhcpEnabled);
-            builder.AddComponentParameter(39, "HasErrorChanged", EventCallback.Factory.Create<bool>(this, OnHasErrorChanged));
+            builder.AddComponentParameter(39, "HasErrorChanged", EventCallback.Factory.Create<bool>(this, hasError => OnHasErrorChanged("newIPAddressInput", hasError)));
             builder.AddComponentParameter(40, "Value", _networkInterfaceUpdateVM.StartingIPAddress);
             builder.AddComponentParameter(41, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _networkInterfaceUpdateVM.StartingIPAddress = value));
             builder.AddComponentParameter(42, "ValueExpression", (Expression<Func<string>>)(() => _networkInterfaceUpdateVM.StartingIPAddress));
@@ -396,7 +416,7 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             builder.AddComponentParameter(55, "CssId", "newMaskInput");
             builder.AddComponentParameter(56, "CssClass", "form-control");
             builder.AddComponentParameter(57, "IsDisabled", _networkInterfaceUpdateVM.IsDhcpEnabled);
-            builder.AddComponentParameter(58, "HasErrorChanged", EventCallback.Factory.Create<bool>(this, OnHasErrorChanged));
+            builder.AddComponentParameter(58, "HasErrorChanged", EventCallback.Factory.Create<bool>(this, hasError => OnHasErrorChanged("newMaskInput", hasError)));
             builder.AddComponentParameter(59, "Value", _networkInterfaceUpdateVM.Mask);
             builder.AddComponentParameter(60, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _networkInterfaceUpdateVM.Mask = value));
             builder.AddComponentParameter(61, "ValueExpression", (Expression<Func<string>>)(() => _networkInterfaceUpdateVM.Mask));
@@ -418,7 +438,7 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             builder.AddComponentParameter(74, "CssId", "newGatewayInput");
             builder.AddComponentParameter(75, "CssClass", "form-control");
             builder.AddComponentParameter(76, "IsDisabled", _networkInterfaceUpdateVM.IsDhcpEnabled);
-            builder.AddComponentParameter(77, "HasErrorChanged", EventCallback.Factory.Create<bool>(this, OnHasErrorChanged));
+            builder.AddComponentParameter(77, "HasErrorChanged", EventCallback.Factory.Create<bool>(this, hasError => OnHasErrorChanged("newGatewayInput", hasError)));
             builder.AddComponentParameter(78, "Value", _networkInterfaceUpdateVM.Gateway);
             builder.AddComponentParameter(79, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _networkInterfaceUpdateVM.Gateway = value));
             builder.AddComponentParameter(80, "ValueExpression", (Expression<Func<string>>)(() => _networkInterfaceUpdateVM.Gateway));
@@ -537,15 +557,16 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
                 builder.AddAttribute(168, "class", "draggable " + productUpdateVM.CssClass);
                 builder.AddAttribute(169, "draggable", "true");
                 builder.AddAttribute(170, "ondragstart", EventCallback.Factory.Create<DragEventArgs>(this, e => OnItemDragStart(e, productUpdateVM)));
+                builder.AddAttribute(176, "ondragend", EventCallback.Factory.Create<DragEventArgs>(this, OnItemDragEnd));
 
                 builder.OpenElement(171, "td");
                 builder.OpenElement(172, "input");
                 builder.AddAttribute(173, "type", "checkbox");
                 builder.AddAttribute(174, "checked", BindConverter.FormatValue(productUpdateVM.IsSelected));
                 // Two-way binding of the row checkbox through the "checked" attribute. Changing
-                // the selection does not recalculate the addresses; that happens on the next
-                // change to a field, the DHCP option or the row order.
-                builder.AddAttribute(175, "onchange", EventCallback.Factory.CreateBinder(this, value => productUpdateVM.IsSelected = value, productUpdateVM.IsSelected));
+                // the selection works the addresses out again, as they are handed out in row order
+                // to the selected rows only.
+                builder.AddAttribute(175, "onchange", EventCallback.Factory.CreateBinder(this, value => { productUpdateVM.IsSelected = value; RefreshIPAddressAssociations(); }, productUpdateVM.IsSelected));
                 builder.SetUpdatesAttributeName("checked");
                 builder.CloseElement();
                 builder.CloseElement();
