@@ -4,6 +4,7 @@
 One process plays several devices, written from the tool's own callers (LocalRequestHandler,
 UdapDatagram, UcpDatagram, NetworkInterfaceUpdateService, TFTPSession):
 - UDAP on UDP 17784: discover (method 1), get IP (2) and set IP (3) with the hash-challenge password;
+  a device in emergency mode applies a set IP without answering it;
 - TFTP on port 69 of each device's address: a write request with options, answered from a new
   transfer port as TFTP servers do, the file kept in --store;
 - HTTP on port 80: GET /tftp_enable.cgi?pwd=X, which opens TFTP on a device that is not in
@@ -167,7 +168,8 @@ class Devices:
                 if credentials.get(14) != expected:
                     error = ERROR_BAD_PASSWORD
         challenge = tlv(12, device.hash_code) if error == ERROR_LOGIN_NEEDED else b""
-        self.reply(device, reply_to, source, sequence, SET_IP, tlv(11, bytes([error])) + challenge)
+        if device.code != 0:
+            self.reply(device, reply_to, source, sequence, SET_IP, tlv(11, bytes([error])) + challenge)
         if error == ERROR_NONE:
             device.hash_code = b""
             device.dhcp = dhcp

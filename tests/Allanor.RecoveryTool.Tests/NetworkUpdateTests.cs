@@ -1,8 +1,10 @@
 using System.Diagnostics;
+using System.Net;
 using Allanor.RecoveryTool.Components.UpdateComponents;
 using Allanor.RecoveryTool.Data;
 using Allanor.RecoveryTool.Data.Udap;
 using Allanor.RecoveryTool.Services;
+using Allanor.RecoveryTool.Tools;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
@@ -63,6 +65,21 @@ public class NetworkUpdateTests
         await SendAsync(products, true, "");
 
         Assert.Equal(("Success", "10.77.0.43", true), (products[0].StateDetails, products[0].NewIPAddress, products[0].IsDhcpEnabled));
+    }
+
+    [Fact]
+    public async Task AnEmergencyDeviceTakesTheRequestThatItDoesNotAnswer()
+    {
+        var product = (await ProductsAsync("SN-E012"))[0];
+        var request = new UdapIPAddressUpdateRequest
+        {
+            MACAddress = product.MACAddress, InterfaceIPAddress = product.ListeningInterfaceIPAddress, InterfaceName = product.ListeningInterfaceName,
+            NewIPAddress = IPAddress.Parse(product.IPAddress), IPMask = IPAddress.Parse("255.255.255.0"), IPGateway = IPAddress.Parse("10.77.0.1"),
+            Timeout_S = 1, IsProductInEmergencyUpgrade = true, ListeningPort = NetworkTools.GetFreePort(11000)
+        };
+
+        Assert.Equal(UdapIPAddressUpdateResponse.SUCCESS_CODE, LocalRequestHandler.SendSetIPAddressRequest(NullLogger.Instance, request).ErrorCode);
+        NetworkTools.UnassignPort(request.ListeningPort);
     }
 
     private static IRenderedComponent<NetworkInterfaceUpdateComponent> Form(BunitContext context)

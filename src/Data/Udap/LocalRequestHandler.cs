@@ -99,13 +99,15 @@ namespace Allanor.RecoveryTool.Data.Udap
 
                 foreach (var upInterface in upInterfaces)
                 {
-                    var thirdSegmentListeningInterface = GetThirdSegment(upInterface.InterfaceIPAddress);
+                    // A product belongs to the interface whose subnet, by the interface's mask,
+                    // holds its address.
+                    var listeningInterfaceNetwork = GetNetworkAddress(upInterface.InterfaceIPAddress, upInterface.InterfaceIPMask);
                     foreach (var item in localDiscoveredItems)
                     {
                         if (item.IPAddress != null)
                         {
-                            var thirdSegmentItem = GetThirdSegment(item.IPAddress);
-                            if (thirdSegmentListeningInterface == thirdSegmentItem)
+                            var itemNetwork = GetNetworkAddress(item.IPAddress, upInterface.InterfaceIPMask);
+                            if (listeningInterfaceNetwork != null && listeningInterfaceNetwork == itemNetwork)
                             {
                                 item.ListeningInterfaceIPAddress = upInterface.InterfaceIPAddress;
                                 item.ListeningInterfaceName = upInterface.InterfaceName;
@@ -330,7 +332,8 @@ namespace Allanor.RecoveryTool.Data.Udap
                         {
                             Array.Reverse(argument.Data);
                         }
-                        udapDiscoveredItem.Code = Convert.ToInt32(argument.Data[0]);
+                        // The code is big-endian on the wire, in host order once reversed.
+                        udapDiscoveredItem.Code = argument.Data.Length >= 2 ? BitConverter.ToUInt16(argument.Data, 0) : Convert.ToInt32(argument.Data[0]);
 
                         break;
                     case 76:
@@ -484,6 +487,15 @@ namespace Allanor.RecoveryTool.Data.Udap
             return udapIPAddressFetchingResponse;
         }
 
+        private static string? GetNetworkAddress(string ipAddress, string ipMask)
+        {
+            if (!IPAddress.TryParse(ipAddress, out var address) || !IPAddress.TryParse(ipMask, out var mask))
+            {
+                return null;
+            }
+            return new IPAddress(address.GetAddressBytes().Zip(mask.GetAddressBytes(), (a, m) => (byte)(a & m)).ToArray()).ToString();
+        }
+
         private static string GetThirdSegment(string ipAddress)
         {
             string[] segments = ipAddress.Split('.');
@@ -536,7 +548,8 @@ namespace Allanor.RecoveryTool.Data.Udap
                         udapEngine.setBytes(rcv);
                         if ((udapEngine.UcpDatagram.MethodeNumber == 3)
                             &&
-                            (udapEngine.UdapDatagram.AdresseDestination == udapIPAddressUpdateRequest.InterfaceIPAddress)
+                            (udapEngine.UdapDatagram.AdresseDestination == udapIPAddressUpdateRequest.InterfaceIPAddress
+                            || udapEngine.UdapDatagram.AdresseDestination == EmergencyUpgrageProductUdapDistination)
                             &&
                             (udapEngine.UdapDatagram.MACAdresseSource == udapIPAddressUpdateRequest.MACAddress))
                         {
@@ -545,10 +558,6 @@ namespace Allanor.RecoveryTool.Data.Udap
                             {
                                 ipAddressUpdateResponse.ErrorCode = responseToUdapArguments.ErrorCode;
                                 ipAddressUpdateResponse.HashCode = responseToUdapArguments.HashCode;
-                            }
-                            if (udapIPAddressUpdateRequest.IsProductInEmergencyUpgrade)  // in case of product in Emergency product;  No response from the product.
-                            {
-                                ipAddressUpdateResponse.ErrorCode = 0;
                             }
                             break;
                         }
@@ -571,6 +580,10 @@ namespace Allanor.RecoveryTool.Data.Udap
                     s.Dispose();
                     s = null;
                 }
+            }
+            if (udapIPAddressUpdateRequest.IsProductInEmergencyUpgrade)  // in case of product in Emergency product;  No response from the product.
+            {
+                ipAddressUpdateResponse.ErrorCode = 0;
             }
 
             return ipAddressUpdateResponse;
@@ -645,18 +658,18 @@ namespace Allanor.RecoveryTool.Data.Udap
             index++;
             if (!string.IsNullOrEmpty(udapIPAddressRequest.UserName))
             {
+                // Lengths count the UTF-8 bytes sent, not the characters.
+                var bytesArray = Encoding.UTF8.GetBytes(udapIPAddressRequest.UserName);
                 Array.Resize(ref buffer, buffer.Length + 2); ;   // TAG + USERLENGTH
                 buffer[index] = Convert.ToByte(0x000D);
                 index++;
-                buffer[index] = Convert.ToByte(udapIPAddressRequest.UserName.Length);        // USERLENGTH  + MAXENTRYSIZE
+                buffer[index] = Convert.ToByte(bytesArray.Length);        // USERLENGTH  + MAXENTRYSIZE
                 index++;
-                if (Convert.ToBoolean(udapIPAddressRequest.UserName.Length))
+                if (Convert.ToBoolean(bytesArray.Length))
                 {
-                    Array.Resize(ref buffer, index + udapIPAddressRequest.UserName.Length);
-                    var bytesArray = new byte[udapIPAddressRequest.UserName.Length ];
-                    bytesArray = Encoding.UTF8.GetBytes(udapIPAddressRequest.UserName);
+                    Array.Resize(ref buffer, index + bytesArray.Length);
 
-                    for (int i = 0; i <= udapIPAddressRequest.UserName.Length - 1; i++)
+                    for (int i = 0; i <= bytesArray.Length - 1; i++)
                     {
                         buffer[index] = bytesArray[i];
                         index++;
@@ -708,12 +721,12 @@ namespace Allanor.RecoveryTool.Data.Udap
                         Array.Resize(ref buffer, index + 2);                                      //TAG + PASSWORDLENGTH
                         buffer[index] = Convert.ToByte(0x000E);
                         index++;
-                        buffer[index] = Convert.ToByte(udapIPAddressRequest.Password.Length);
+                        buffer[index] = Convert.ToByte(passwordHexByte.Length);
                         index++;
-                        if (Convert.ToBoolean(udapIPAddressRequest.Password.Length))
+                        if (Convert.ToBoolean(passwordHexByte.Length))
                         {
-                            Array.Resize(ref buffer, index + udapIPAddressRequest.Password.Length);
-                            for (int i = 0; i <= udapIPAddressRequest.Password.Length - 1; i++)
+                            Array.Resize(ref buffer, index + passwordHexByte.Length);
+                            for (int i = 0; i <= passwordHexByte.Length - 1; i++)
                             {
                                 buffer[index] = passwordHexByte[i];
                                 index++;

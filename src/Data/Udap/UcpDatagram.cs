@@ -394,7 +394,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                 {
                     // Skips the code byte, the length byte and the data. The lookup gives up when
                     // the next TLV would start at or beyond the end of the buffer.
-                    if ((start + Argument[start + 1] + 2) < Argument.Length)
+                    if ((start + 1) < Argument.Length && (start + Argument[start + 1] + 2) < Argument.Length)
                         start = start + Argument[start + 1] + 2;
                     else
                         return null;
@@ -461,8 +461,8 @@ namespace Allanor.RecoveryTool.Data.Udap
         {
             byte[] Phrase;
             System.Text.StringBuilder Buffer = new StringBuilder();
-            //Get data from the buffer
-            Phrase = getArgument(Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_MAC_ADDRESS);
+            //Get data from the parsed arguments
+            Phrase = Arguments?.LastOrDefault(a => a.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_MAC_ADDRESS)?.Data;
             if (Phrase == null)
                 return "";
             string Buf;
@@ -604,7 +604,7 @@ namespace Allanor.RecoveryTool.Data.Udap
 
         public Byte[] getHCode()
         {
-            return getArgument(Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_HASH_CODE);
+            return Arguments?.LastOrDefault(a => a.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_HASH_CODE)?.Data;
         }
 
         public bool IsSupported()
@@ -632,7 +632,7 @@ namespace Allanor.RecoveryTool.Data.Udap
         public int getErrorCode()
         {
             Byte[] Err = new byte[1];
-            Err = getArgument(Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_ERROR_CODE);
+            Err = Arguments?.LastOrDefault(a => a.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_ERROR_CODE)?.Data;
 
             if (Err == null)
             {
@@ -721,6 +721,8 @@ namespace Allanor.RecoveryTool.Data.Udap
             int i;
 
             var temp = Encoding.UTF8.GetBytes(location);
+            // Clears what a longer earlier location left behind.
+            Array.Clear(Loc_arg, 0, Loc_arg.Length);
             for (i = 0; i <= temp.Length - 1; i++)
             {
                 Loc_arg[i] = temp[i];

@@ -69,15 +69,16 @@ namespace Allanor.RecoveryTool.Data.Udap
             Longueur = Buffer.DestinationAdresse.Count();
             System.Array.Copy(Buf, Longueur, Buffer.SourceAdresse, 0, Buffer.SourceAdresse.Count());
             Longueur += Buffer.SourceAdresse.Count();
-            // BitConverter reads these two fields in host byte order without a reverse, while
-            // GetBytes writes them big-endian.
-            Buffer.SequenceNumber = BitConverter.ToUInt16(Buf, Longueur);
+            // Both fields are big-endian on the wire, as GetBytes writes them.
+            Buffer.SequenceNumber = System.Buffers.Binary.BinaryPrimitives.ReadUInt16BigEndian(Buf.AsSpan(Longueur));
             Longueur += 2;
-            Buffer.Type = BitConverter.ToUInt16(Buf, Longueur);
+            Buffer.Type = System.Buffers.Binary.BinaryPrimitives.ReadUInt16BigEndian(Buf.AsSpan(Longueur));
 				
-            //Get destination type
+            //Get destination type: byte 0 is the broadcast flag and byte 1 the encoding, as
+            //setDestinationAddress writes them
 
-            Tempo[0] = Buffer.DestinationAdresse[0];
+            BroadcastFlag = Buffer.DestinationAdresse[0] != 0x00;
+            Tempo[0] = 0;
             Tempo[1] = Buffer.DestinationAdresse[1];
 
             if (BitConverter.IsLittleEndian)
@@ -242,10 +243,10 @@ namespace Allanor.RecoveryTool.Data.Udap
 			switch (TypeAddr)
             {
 				case AdrEncoding.RAW:
+					Val = new byte[6];
 					if (Adresse != "")
                     {
 						Val2 = Adresse.Split(Convert.ToChar("."));
-						Val = new byte[6];
 						for (int j = 0; j <= Val2.Count() - 1; j++)
                         {
 							Val[j] = Convert.ToByte(Val2[j]);
@@ -254,7 +255,7 @@ namespace Allanor.RecoveryTool.Data.Udap
 				
 					for (int j = 0; j <= 5; j++)
                     {
-						Buffer.DestinationAdresse[i] = 0x0;
+						Buffer.DestinationAdresse[i + j] = Val[j];
                     }
 					
 					break;
