@@ -22,8 +22,8 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
         [Inject] private IStringLocalizer<NetworkInterfaceUpdateComponent> _localize { get; set; }
         [Inject] private NetworkInterfaceUpdateService _networkInterfaceUpdateService { get; set; }
 
-        private bool _hasError;
         private readonly HashSet<string> _inputsInError = new HashSet<string>();
+        private bool _hasError => _inputsInError.Count > 0;
         private bool _isAllSelected;
 
         private ProductUpdateVM? _dragFromProductUpdateVM;
@@ -73,7 +73,6 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             {
                 _inputsInError.Remove(inputId);
             }
-            _hasError = _inputsInError.Count > 0;
         }
 
         // Events related to IP Address range input fields
