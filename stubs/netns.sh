@@ -52,7 +52,7 @@ case "${1:-}" in
     dotnet publish src -c Release -o publish
     up
     status=0
-    ip netns exec "$APP_NS" env RT_DEVICE_STORE="$STORE" RT_PUBLISH="$PWD/publish" dotnet test tests/Allanor.RecoveryTool.Tests --no-build || status=$?
+    ip netns exec "$APP_NS" env RT_DEVICE_STORE="$STORE" RT_PUBLISH="$PWD/publish" dotnet test tests/Allanor.RecoveryTool.Tests --no-build --blame-hang-timeout 5m --blame-hang-dump-type none || status=$?
     down
     exit $status
     ;;

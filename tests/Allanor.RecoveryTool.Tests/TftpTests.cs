@@ -31,14 +31,17 @@ public class TftpTests
         string file = Path.GetTempFileName();
         File.WriteAllBytes(file, new byte[2000]);
         // A device that goes silent after the first of the two blocks, as when it loses power.
+        // It answers on a thread of its own at once, within the session's one-second time-out.
         using var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 69));
-        var silentDevice = Task.Run(async () =>
+        device.Client.ReceiveTimeout = 10000;
+        var silentDevice = Task.Factory.StartNew(() =>
         {
-            var request = await device.ReceiveAsync();
-            await device.SendAsync(new byte[] { 0, 6 }, request.RemoteEndPoint);
-            var firstBlock = await device.ReceiveAsync();
-            await device.SendAsync(new byte[] { 0, 4, 0, 1 }, firstBlock.RemoteEndPoint);
-        });
+            IPEndPoint? client = null;
+            device.Receive(ref client);
+            device.Send([0, 6], 2, client);
+            device.Receive(ref client);
+            device.Send([0, 4, 0, 1], 4, client);
+        }, TaskCreationOptions.LongRunning);
         var session = new TFTPSession { TimeOut = 1 };
         bool finished = false;
         session.TransferFinished += () => finished = true;
