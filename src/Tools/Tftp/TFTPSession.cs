@@ -157,7 +157,6 @@ namespace Allanor.RecoveryTool.Tools.Tftp
             BinaryReader binaryReader = new BinaryReader(fs);
             TFTPSession.OpCodes opCodes = (TFTPSession.OpCodes)0;
             IPEndPoint iPEndPoint = new IPEndPoint(Host, 69);
-            IPEndPoint remoteEndPoint = iPEndPoint;
             EndPoint endPoint = iPEndPoint;
             EndPoint endPoint2 = endPoint;
             Socket socket = new Socket(endPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
