@@ -6,7 +6,7 @@ using System;
 namespace Allanor.RecoveryTool.Components.Layout;
 
 /// <summary>
-/// <para>File name: 	FooterComponent.razor.cs</para>
+/// <para>File name: 	FooterComponent.cs</para>
 /// <para>Class name:	<see cref="Components.Layout.FooterComponent"/></para>
 /// <para>Creation: 	2024/02/20</para>
 /// <para>Description: 	See <see cref="Components.Layout.FooterComponent"/></para>

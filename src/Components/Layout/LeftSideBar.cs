@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Components.Routing;
 namespace Allanor.RecoveryTool.Components.Layout;
 
 /// <summary>
-/// <para>File name: 	LeftSideBar.razor.cs</para>
+/// <para>File name: 	LeftSideBar.cs</para>
 /// <para>Class name:	<see cref="Components.Layout.LeftSideBar"/></para>
 /// <para>Creation: 	2024/02/20</para>
 /// <para>Description: 	See <see cref="Components.Layout.LeftSideBar"/></para>

@@ -5,7 +5,7 @@ using Microsoft.Extensions.Localization;
 namespace Allanor.RecoveryTool.Components.Layout;
 
 /// <summary>
-/// <para>File name: 	NavigationBar.razor.cs</para>
+/// <para>File name: 	NavigationBar.cs</para>
 /// <para>Class name:	<see cref="Components.Layout.NavigationBar"/></para>
 /// <para>Creation: 	2024/02/20</para>
 /// <para>Description: 	See <see cref="Components.Layout.NavigationBar"/></para>
