@@ -21,8 +21,8 @@ public class Routes : Microsoft.AspNetCore.Components.ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<CascadingBlazoredModal>(0);
-        builder.AddComponentParameter(1, "Size", (ModalSize?)ModalSize.Automatic);
-        builder.AddComponentParameter(2, "Position", (ModalPosition?)ModalPosition.Middle);
+        builder.AddComponentParameter(1, "Size", ModalSize.Automatic);
+        builder.AddComponentParameter(2, "Position", ModalPosition.Middle);
         builder.AddAttribute(3, "ChildContent", (RenderFragment)(routerBuilder =>
         {
             routerBuilder.OpenComponent<Router>(4);

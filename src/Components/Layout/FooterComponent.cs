@@ -38,7 +38,7 @@ public class FooterComponent : Microsoft.AspNetCore.Components.ComponentBase
         builder.CloseElement();
         builder.AddContent(8, " ");
         // The English text is the lookup key; when no translation exists the key itself is shown.
-        builder.AddContent(9, (string)_localize["All rights reserved."]);
+        builder.AddContent(9, _localize["All rights reserved."]);
         builder.CloseElement();
     }
 

@@ -50,12 +50,12 @@ namespace Allanor.RecoveryTool.Components.SharedComponents
             __builder.OpenElement(2, "input");
             // Visibility is only a render-time switch of the input type; the value itself is
             // unchanged.
-            __builder.AddAttribute(3, "type", (global::System.Object?)(_isPasswordVisible ? "text" : "password"));
-            __builder.AddAttribute(4, "placeholder", (global::System.Object?)(PlaceHolder));
-            __builder.AddAttribute(5, "id", (global::System.Object?)(CssId));
-            __builder.AddAttribute(6, "class", (global::System.Object?)(CssClass));
-            __builder.AddAttribute(7, "value", (global::System.Object?)(PasswordValue));
-            __builder.AddAttribute(8, "disabled", (global::System.Object?)(IsDisabled));
+            __builder.AddAttribute(3, "type", _isPasswordVisible ? "text" : "password");
+            __builder.AddAttribute(4, "placeholder", PlaceHolder);
+            __builder.AddAttribute(5, "id", CssId);
+            __builder.AddAttribute(6, "class", CssClass);
+            __builder.AddAttribute(7, "value", PasswordValue);
+            __builder.AddAttribute(8, "disabled", IsDisabled);
             __builder.AddAttribute(9, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, OnInputChanged));
             __builder.CloseElement();
             __builder.AddMarkupContent(10, "\n	");

@@ -281,7 +281,7 @@ public class SortingGrid<TItem> : ComponentBase
 			__builder.AddMarkupContent(17, "\r\n                        ");
 			__builder.OpenElement(18, "label");
 			__builder.AddAttribute(19, "for", "selectAllCheckbox");
-			__builder.AddContent(20, (string)_localize!["Select All"]);
+			__builder.AddContent(20, _localize!["Select All"]);
 			__builder.CloseElement();
 			__builder.CloseElement();
 		}

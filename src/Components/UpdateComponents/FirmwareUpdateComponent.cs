@@ -163,7 +163,7 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
 
             builder.OpenComponent<EditForm>(1);
             builder.AddComponentParameter(2, "EditContext", _editContext);
-            builder.AddComponentParameter(3, "OnSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(HandleValidSubmit)));
+            builder.AddComponentParameter(3, "OnSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
             // The form's context argument is ignored. The fragment always renders through
             // BuildFormContent, which reads this component's own fields.
             builder.AddComponentParameter(4, "ChildContent", (RenderFragment<EditContext>)(context => BuildFormContent));
@@ -196,7 +196,7 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             // saved.
             builder.AddAttribute(21, "disabled", _isUpdateInProgress || _isSelectionInProgress);
             builder.AddAttribute(22, CssScope);
-            builder.AddContent(23, (string)_localize["Start"]);
+            builder.AddContent(23, _localize["Start"]);
             builder.CloseElement();
             builder.CloseElement();
         }
@@ -215,7 +215,7 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             builder.AddAttribute(107, "for", "inputNewElementFile");
             builder.AddAttribute(108, "class", "col-form-label col-md-2 mb-0 mb-md-2");
             builder.AddAttribute(109, CssScope);
-            builder.AddContent(110, (string)_localize["Select a firmware file (.bin)"]);
+            builder.AddContent(110, _localize["Select a firmware file (.bin)"]);
             builder.CloseElement();
 
             builder.OpenElement(111, "div");
@@ -253,7 +253,7 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             builder.AddAttribute(132, "for", "inputNewElementPassword");
             builder.AddAttribute(133, "class", "col-form-label col-md-2 mb-0 mb-md-2");
             builder.AddAttribute(134, CssScope);
-            builder.AddContent(135, (string)_localize["Password"]);
+            builder.AddContent(135, _localize["Password"]);
             builder.CloseElement();
 
             builder.OpenElement(136, "div");
@@ -307,37 +307,37 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
             builder.AddAttribute(221, "style", "margin-right: 5px;");
             builder.AddAttribute(222, CssScope);
             builder.CloseElement();
-            builder.AddContent(223, (string)_localize["Select All"]);
+            builder.AddContent(223, _localize["Select All"]);
             builder.CloseElement();
 
             builder.OpenElement(224, "th");
             builder.AddAttribute(225, CssScope);
-            builder.AddContent(226, (string)_localize["Model"]);
+            builder.AddContent(226, _localize["Model"]);
             builder.CloseElement();
 
             builder.OpenElement(227, "th");
             builder.AddAttribute(228, CssScope);
-            builder.AddContent(229, (string)_localize["Product Id"]);
+            builder.AddContent(229, _localize["Product Id"]);
             builder.CloseElement();
 
             builder.OpenElement(230, "th");
             builder.AddAttribute(231, CssScope);
-            builder.AddContent(232, (string)_localize["IP Address"]);
+            builder.AddContent(232, _localize["IP Address"]);
             builder.CloseElement();
 
             builder.OpenElement(233, "th");
             builder.AddAttribute(234, CssScope);
-            builder.AddContent(235, (string)_localize["Firmware Version"]);
+            builder.AddContent(235, _localize["Firmware Version"]);
             builder.CloseElement();
 
             builder.OpenElement(236, "th");
             builder.AddAttribute(237, CssScope);
-            builder.AddContent(238, (string)_localize["Description"]);
+            builder.AddContent(238, _localize["Description"]);
             builder.CloseElement();
 
             builder.OpenElement(239, "th");
             builder.AddAttribute(240, CssScope);
-            builder.AddContent(241, (string)_localize["Result"]);
+            builder.AddContent(241, _localize["Result"]);
             builder.CloseElement();
 
             builder.CloseElement();

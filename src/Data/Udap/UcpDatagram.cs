@@ -422,11 +422,9 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    UdapTlv Tlv = (UdapTlv)item;
-
-                    if (Tlv.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_DEVICE_NAME)
+                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_DEVICE_NAME)
                     {
-                        sDeviceName = System.Text.Encoding.UTF8.GetString(Tlv.Data);
+                        sDeviceName = System.Text.Encoding.UTF8.GetString(item.Data);
                     }
                 }
             }
@@ -441,11 +439,9 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    UdapTlv Tlv = (UdapTlv)item;
-
-                    if (Tlv.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_DEVICE_TYPE_NAME)
+                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_DEVICE_TYPE_NAME)
                     {
-                        sDeviceName = System.Text.Encoding.UTF8.GetString(Tlv.Data);
+                        sDeviceName = System.Text.Encoding.UTF8.GetString(item.Data);
                     }
                 }
             }
