@@ -43,33 +43,33 @@ namespace Allanor.RecoveryTool.Components.SharedComponents
             PasswordValueChanged.InvokeAsync(PasswordValue);
         }
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "input-group");
-            __builder.OpenElement(2, "input");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "input-group");
+            builder.OpenElement(2, "input");
             // Visibility is only a render-time switch of the input type; the value itself is
             // unchanged.
-            __builder.AddAttribute(3, "type", _isPasswordVisible ? "text" : "password");
-            __builder.AddAttribute(4, "placeholder", PlaceHolder);
-            __builder.AddAttribute(5, "id", CssId);
-            __builder.AddAttribute(6, "class", CssClass);
-            __builder.AddAttribute(7, "value", PasswordValue);
-            __builder.AddAttribute(8, "disabled", IsDisabled);
-            __builder.AddAttribute(9, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, OnInputChanged));
-            __builder.CloseElement();
-            __builder.AddMarkupContent(10, "\n	");
-            __builder.OpenElement(11, "div");
-            __builder.AddAttribute(12, "class", "input-group-append");
-            __builder.OpenElement(13, "div");
-            __builder.AddAttribute(14, "class", "input-group-text");
-            __builder.OpenElement(15, "span");
-            __builder.AddAttribute(16, "class", "fas fa-lock");
-            __builder.AddAttribute(17, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnPasswordVisibilityChanged));
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.AddAttribute(3, "type", _isPasswordVisible ? "text" : "password");
+            builder.AddAttribute(4, "placeholder", PlaceHolder);
+            builder.AddAttribute(5, "id", CssId);
+            builder.AddAttribute(6, "class", CssClass);
+            builder.AddAttribute(7, "value", PasswordValue);
+            builder.AddAttribute(8, "disabled", IsDisabled);
+            builder.AddAttribute(9, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, OnInputChanged));
+            builder.CloseElement();
+            builder.AddMarkupContent(10, "\n	");
+            builder.OpenElement(11, "div");
+            builder.AddAttribute(12, "class", "input-group-append");
+            builder.OpenElement(13, "div");
+            builder.AddAttribute(14, "class", "input-group-text");
+            builder.OpenElement(15, "span");
+            builder.AddAttribute(16, "class", "fas fa-lock");
+            builder.AddAttribute(17, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnPasswordVisibilityChanged));
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
         }
     }
 }

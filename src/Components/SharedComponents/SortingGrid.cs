@@ -204,13 +204,13 @@ public class SortingGrid<TItem> : ComponentBase
 			{
 				foreach (var item in Items)
 				{
-					if (item is IIsSelectable item2)
+					if (item is IIsSelectable selectableItem)
 					{
 						foreach (var oldItem in _oldItems)
 						{
-							if (oldItem is IIsSelectable oldItem2 && oldItem2.Id == item2.Id)
+							if (oldItem is IIsSelectable selectableOldItem && selectableOldItem.Id == selectableItem.Id)
 							{
-								item2.IsSelected = oldItem2.IsSelected;
+								selectableItem.IsSelected = selectableOldItem.IsSelected;
 								break;
 							}
 						}
@@ -254,36 +254,36 @@ public class SortingGrid<TItem> : ComponentBase
 		return propertyInfo!.GetCustomAttribute<SortingGridAttribute>();
 	}
 
-	protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+	protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
 	{
-		__builder.OpenElement(0, "div");
-		__builder.AddAttribute(1, "class", "table-responsive");
-		__builder.OpenElement(2, "table");
-		__builder.AddAttribute(3, "class", "table table-hover mb-0 " + CssTableClass);
-		__builder.OpenElement(4, "thead");
-		__builder.AddAttribute(5, "class", "table-light no-wrap text-truncate");
-		__builder.OpenElement(6, "tr");
+		builder.OpenElement(0, "div");
+		builder.AddAttribute(1, "class", "table-responsive");
+		builder.OpenElement(2, "table");
+		builder.AddAttribute(3, "class", "table table-hover mb-0 " + CssTableClass);
+		builder.OpenElement(4, "thead");
+		builder.AddAttribute(5, "class", "table-light no-wrap text-truncate");
+		builder.OpenElement(6, "tr");
 		if (IsSelectAllEnabled)
 		{
-			__builder.OpenElement(7, "th");
-			__builder.AddAttribute(8, "class", "linemode-coche");
-			__builder.AddAttribute(9, "style", "padding-bottom:4px;");
-			__builder.OpenElement(10, "input");
-			__builder.AddAttribute(11, "id", "selectAllCheckbox");
-			__builder.AddAttribute(12, "style", "margin-top:10px");
-			__builder.AddAttribute(13, "type", "checkbox");
-			__builder.AddAttribute(14, "checked", IsAllSelected);
-			__builder.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSelectAllClicked));
+			builder.OpenElement(7, "th");
+			builder.AddAttribute(8, "class", "linemode-coche");
+			builder.AddAttribute(9, "style", "padding-bottom:4px;");
+			builder.OpenElement(10, "input");
+			builder.AddAttribute(11, "id", "selectAllCheckbox");
+			builder.AddAttribute(12, "style", "margin-top:10px");
+			builder.AddAttribute(13, "type", "checkbox");
+			builder.AddAttribute(14, "checked", IsAllSelected);
+			builder.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSelectAllClicked));
 			// Stops the click from reaching enclosing handlers, so toggling select-all does not
 			// also trigger a row or header click.
-			__builder.AddEventStopPropagationAttribute(16, "onclick", true);
-			__builder.CloseElement();
-			__builder.AddMarkupContent(17, "\r\n                        ");
-			__builder.OpenElement(18, "label");
-			__builder.AddAttribute(19, "for", "selectAllCheckbox");
-			__builder.AddContent(20, _localize!["Select All"]);
-			__builder.CloseElement();
-			__builder.CloseElement();
+			builder.AddEventStopPropagationAttribute(16, "onclick", true);
+			builder.CloseElement();
+			builder.AddMarkupContent(17, "\r\n                        ");
+			builder.OpenElement(18, "label");
+			builder.AddAttribute(19, "for", "selectAllCheckbox");
+			builder.AddContent(20, _localize!["Select All"]);
+			builder.CloseElement();
+			builder.CloseElement();
 		}
 		foreach (var propertyInfo in GetItemPropertyInfos())
 		{
@@ -293,44 +293,44 @@ public class SortingGrid<TItem> : ComponentBase
 			if (sortingGridAttribute == null || (sortingGridAttribute.IsVisible && sortingGridAttribute.IsHeaderVisible))
 			{
 				var allowSort = sortingGridAttribute?.AllowSort ?? true;
-				__builder.OpenElement(21, "th");
-				__builder.AddAttribute(22, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnColumnSortingRequested(propertyInfo.Name, allowSort)));
-				__builder.AddAttribute(23, "class", sortingGridAttribute?.ClassThead + " " + (allowSort ? "pointer" : ""));
+				builder.OpenElement(21, "th");
+				builder.AddAttribute(22, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnColumnSortingRequested(propertyInfo.Name, allowSort)));
+				builder.AddAttribute(23, "class", sortingGridAttribute?.ClassThead + " " + (allowSort ? "pointer" : ""));
 				// Falls back to the literal "Name" when the attribute is missing or has no column
 				// name.
-				__builder.AddContent(24, string.IsNullOrEmpty(sortingGridAttribute?.ColumnName) ? "Name" : sortingGridAttribute.ColumnName);
-				__builder.AddMarkupContent(25, "\r\n                            ");
-				__builder.OpenElement(26, "span");
+				builder.AddContent(24, string.IsNullOrEmpty(sortingGridAttribute?.ColumnName) ? "Name" : sortingGridAttribute.ColumnName);
+				builder.AddMarkupContent(25, "\r\n                            ");
+				builder.OpenElement(26, "span");
 				// The icon is empty for every column except the one currently sorted.
-				__builder.AddAttribute(27, "class", "fa " + GetCurrentSortingIcon(propertyInfo.Name));
-				__builder.CloseElement();
-				__builder.CloseElement();
+				builder.AddAttribute(27, "class", "fa " + GetCurrentSortingIcon(propertyInfo.Name));
+				builder.CloseElement();
+				builder.CloseElement();
 			}
 			else if (sortingGridAttribute != null && sortingGridAttribute.IsVisible && !sortingGridAttribute.IsHeaderVisible)
 			{
-				__builder.OpenElement(28, "th");
-				__builder.AddAttribute(29, "class", sortingGridAttribute.ClassThead);
-				__builder.CloseElement();
+				builder.OpenElement(28, "th");
+				builder.AddAttribute(29, "class", sortingGridAttribute.ClassThead);
+				builder.CloseElement();
 			}
 		}
 		// Adds an extra trailing header cell so it lines up with an actions cell that the row
 		// fragment is expected to render.
 		if (DoesEndWithActions)
 		{
-			__builder.OpenElement(30, "th");
-			__builder.AddAttribute(31, "class", CssActionsClass);
-			__builder.CloseElement();
+			builder.OpenElement(30, "th");
+			builder.AddAttribute(31, "class", CssActionsClass);
+			builder.CloseElement();
 		}
-		__builder.CloseElement();
-		__builder.CloseElement();
-		__builder.AddMarkupContent(32, "\r\n        ");
-		__builder.OpenElement(33, "tbody");
+		builder.CloseElement();
+		builder.CloseElement();
+		builder.AddMarkupContent(32, "\r\n        ");
+		builder.OpenElement(33, "tbody");
 		foreach (var item in CurrentSortedDisplayedItems ?? Enumerable.Empty<TItem>())
 		{
-			__builder.AddContent(34, SortingGridRowRender!(item));
+			builder.AddContent(34, SortingGridRowRender!(item));
 		}
-		__builder.CloseElement();
-		__builder.CloseElement();
-		__builder.CloseElement();
+		builder.CloseElement();
+		builder.CloseElement();
+		builder.CloseElement();
 	}
 }

@@ -301,12 +301,12 @@ namespace Allanor.RecoveryTool.Components.UpdateComponents
 
         private string GetGateway(string ipAddress)
         {
-            var vs = ipAddress.Split('.');
+            var ipAddressParts = ipAddress.Split('.');
             var sb = new StringBuilder();
 
             for (var i = 0; i < 3; i++)
             {
-                sb.Append(vs[i]);
+                sb.Append(ipAddressParts[i]);
                 sb.Append('.');
             }
 

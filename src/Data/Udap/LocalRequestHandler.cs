@@ -541,8 +541,8 @@ namespace Allanor.RecoveryTool.Data.Udap
                 var rcv = new byte[1501];
                 while (s != null)
                 {
-                    var ll = s.Receive(rcv);
-                    if (ll > 0)
+                    var len = s.Receive(rcv);
+                    if (len > 0)
                     {
                         var udapEngine = new UdapEngine(logger);
                         udapEngine.setBytes(rcv);

@@ -225,7 +225,7 @@ namespace Allanor.RecoveryTool.Data.Udap
 			BroadcastFlag = Broadcast;
 			Int64 Mac;
 			byte[] Val;
-			string[] Val2;
+			string[] AddressParts;
 
 			if (BroadcastFlag)
             {
@@ -246,10 +246,10 @@ namespace Allanor.RecoveryTool.Data.Udap
 					Val = new byte[6];
 					if (Adresse != "")
                     {
-						Val2 = Adresse.Split(Convert.ToChar("."));
-						for (int j = 0; j <= Val2.Count() - 1; j++)
+						AddressParts = Adresse.Split(Convert.ToChar("."));
+						for (int j = 0; j <= AddressParts.Count() - 1; j++)
                         {
-							Val[j] = Convert.ToByte(Val2[j]);
+							Val[j] = Convert.ToByte(AddressParts[j]);
                         }
 					}
 				
@@ -290,10 +290,10 @@ namespace Allanor.RecoveryTool.Data.Udap
             
 					if (Adresse != "")
                     {
-						Val2 = Adresse.Split(Convert.ToChar("."));
-						for (int j = 0; j <= Val2.Count() - 1; j++)
+						AddressParts = Adresse.Split(Convert.ToChar("."));
+						for (int j = 0; j <= AddressParts.Count() - 1; j++)
                         {
-							Val[j] = Convert.ToByte(Val2[j]);
+							Val[j] = Convert.ToByte(AddressParts[j]);
                         }
 					}
 
@@ -334,7 +334,7 @@ namespace Allanor.RecoveryTool.Data.Udap
         {
             int  i = 0;
 			byte[] Data;
-			string[] Val2;
+			string[] AddressParts;
 			UInt16 Tempo = (ushort)TypeAddr;
             Data = BitConverter.GetBytes(Tempo);
 			
@@ -354,12 +354,12 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
 				case AdrEncoding.RAW:
 					
-					Val2 = Adresse.Split(Convert.ToChar("."));
+					AddressParts = Adresse.Split(Convert.ToChar("."));
 					Data = new byte[6];
 					
-					for (int j = 0; j <= Val2.Count() - 1; j++)
+					for (int j = 0; j <= AddressParts.Count() - 1; j++)
                     {
-						Data[j] = Convert.ToByte(Val2[j]);
+						Data[j] = Convert.ToByte(AddressParts[j]);
                     }
 
 					for (int j = 0; j <= 5; j++)
@@ -369,11 +369,11 @@ namespace Allanor.RecoveryTool.Data.Udap
 					
 					break;
 				case AdrEncoding.Ethernet:
-					Val2 = Adresse.Split(Convert.ToChar(":"));
+					AddressParts = Adresse.Split(Convert.ToChar(":"));
 					Data = new byte[6];
-					for (int j = 0; j <= Val2.Count() - 1; j++)
+					for (int j = 0; j <= AddressParts.Count() - 1; j++)
                     {
-						Data[j] = Convert.ToByte(Val2[j], 16);
+						Data[j] = Convert.ToByte(AddressParts[j], 16);
                     }
 
 					for (int j = 0; j <= 5; j++)
@@ -382,12 +382,12 @@ namespace Allanor.RecoveryTool.Data.Udap
                     }
 					break;
 				case AdrEncoding.UDP:
-					Val2 = Adresse.Split(Convert.ToChar("."));
+					AddressParts = Adresse.Split(Convert.ToChar("."));
 					Data = new byte[4];	
 
-					for (int j = 0; j <= Val2.Count()-1; j++)
+					for (int j = 0; j <= AddressParts.Count()-1; j++)
                     {
-						Data[j] = Convert.ToByte(Val2[j]);
+						Data[j] = Convert.ToByte(AddressParts[j]);
                     }
 
 					for (int j = 0; j <= 3; j++)

@@ -150,16 +150,15 @@ namespace Allanor.RecoveryTool.Tools.Tftp
             int currentBlockSize = BlockSize;
             long totalBytesToSend;
             long TotalBytesSentSoFar = 0L;
-            long num = 0L;
-            bool flag = false;
+            long sentBlockNumber = 0L;
+            bool isFirstBlockRead = false;
 
 
             BinaryReader binaryReader = new BinaryReader(fs);
             TFTPSession.OpCodes opCodes = (TFTPSession.OpCodes)0;
-            IPEndPoint iPEndPoint = new IPEndPoint(Host, 69);
-            EndPoint endPoint = iPEndPoint;
-            EndPoint endPoint2 = endPoint;
-            Socket socket = new Socket(endPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+            IPEndPoint hostEndPoint = new IPEndPoint(Host, 69);
+            EndPoint replyEndPoint = hostEndPoint;
+            Socket socket = new Socket(hostEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             totalBytesToSend = fs.Length;
             byte[] sendBytes = _packetBuilder.Request(TFTPSession.OpCodes.WRQ, RemoteFile, Mode, TAILLEBLOCK, totalBytesToSend, Timeout);
             byte[] receivedBytes = new byte[currentBlockSize];
@@ -167,10 +166,10 @@ namespace Allanor.RecoveryTool.Tools.Tftp
             {
                 socket.DontFragment = false;
                 socket.ReceiveTimeout = Timeout * 1000;
-                socket.SendTo(sendBytes, endPoint);
-                socket.ReceiveFrom(receivedBytes, ref endPoint2);
-                iPEndPoint.Port = ((IPEndPoint)endPoint2).Port;
-                flag = false;
+                socket.SendTo(sendBytes, hostEndPoint);
+                socket.ReceiveFrom(receivedBytes, ref replyEndPoint);
+                hostEndPoint.Port = ((IPEndPoint)replyEndPoint).Port;
+                isFirstBlockRead = false;
                 this.Connected?.Invoke();
                 for (; ; )
                 {
@@ -183,7 +182,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                     switch (opCodes)
                     {
                         case TFTPSession.OpCodes.ACK:
-                            if (_packetReader.ReadNumBlock(receivedBytes) == num)
+                            if (_packetReader.ReadNumBlock(receivedBytes) == sentBlockNumber)
                             {
                                 blockNumber = _packetBuilder.IncrementBock(receivedBytes, blockNumber);
                                 sendBytes = binaryReader.ReadBytes(currentBlockSize);
@@ -201,10 +200,10 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                                     {
                                         try
                                         {
-                                            num = blockNumber[0] * 256 + blockNumber[1];
-                                            socket.SendTo(sendBytes, endPoint);
-                                            socket.ReceiveFrom(receivedBytes, ref endPoint2);
-                                            iPEndPoint.Port = ((IPEndPoint)endPoint2).Port;
+                                            sentBlockNumber = blockNumber[0] * 256 + blockNumber[1];
+                                            socket.SendTo(sendBytes, hostEndPoint);
+                                            socket.ReceiveFrom(receivedBytes, ref replyEndPoint);
+                                            hostEndPoint.Port = ((IPEndPoint)replyEndPoint).Port;
                                             if (receivedBytes[1] == 5)
                                             {
                                                 ErrorPacket errorPacket = _packetReader.ReadError(receivedBytes);
@@ -247,10 +246,10 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                             BlockSize = TAILLEBLOCK;
                             currentBlockSize = BlockSize;
                             receivedBytes = new byte[currentBlockSize];
-                            if (!flag)
+                            if (!isFirstBlockRead)
                             {
                                 sendBytes = binaryReader.ReadBytes(currentBlockSize);
-                                flag = true;
+                                isFirstBlockRead = true;
                                 TotalBytesSentSoFar = sendBytes.Length;
                                 this.Transferring?.Invoke(TotalBytesSentSoFar, totalBytesToSend);
                                 blockNumber[0] = 0;
@@ -260,18 +259,18 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                             break;
                         case TFTPSession.OpCodes.Error:
                             {
-                                ErrorPacket errorPacket2 = _packetReader.ReadError(receivedBytes);
+                                ErrorPacket errorPacket = _packetReader.ReadError(receivedBytes);
                                 binaryReader.Close();
                                 socket.Close();
-                                TransferFailed?.Invoke(errorPacket2.Code, errorPacket2.Message);
+                                TransferFailed?.Invoke(errorPacket.Code, errorPacket.Message);
                                 Disconnected?.Invoke();
                                 return false;
                             }
                     }
-                    num = blockNumber[0] * 256 + blockNumber[1];
-                    socket.SendTo(sendBytes, endPoint);
-                    socket.ReceiveFrom(receivedBytes, ref endPoint2);
-                    iPEndPoint.Port = ((IPEndPoint)endPoint2).Port;
+                    sentBlockNumber = blockNumber[0] * 256 + blockNumber[1];
+                    socket.SendTo(sendBytes, hostEndPoint);
+                    socket.ReceiveFrom(receivedBytes, ref replyEndPoint);
+                    hostEndPoint.Port = ((IPEndPoint)replyEndPoint).Port;
                 }
                 try
                 {
@@ -294,11 +293,11 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                     return false;
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 binaryReader.Close();
                 socket.Close();
-                TransferFailed?.Invoke(-1, ex2.Message);
+                TransferFailed?.Invoke(-1, ex.Message);
                 Disconnected?.Invoke();
                 return false;
             }
@@ -341,10 +340,10 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                 if (!tftpFirmwareUpdateRequest.IsProductInEmergencyUpgrade)
                 {
                     string strKey = tftpFirmwareUpdateRequest.Password + "T";
-                    byte[] buffer1 = Encoding.UTF8.GetBytes(strKey);
+                    byte[] keyBytes = Encoding.UTF8.GetBytes(strKey);
                     MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-                    Byte[] hash1 = md5.ComputeHash(buffer1);
-                    md5_password = NetworkTools.ByteArrayToHex(ref hash1);
+                    Byte[] keyHash = md5.ComputeHash(keyBytes);
+                    md5_password = NetworkTools.ByteArrayToHex(ref keyHash);
 
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 
