@@ -46,7 +46,7 @@ namespace Allanor.RecoveryTool.Services
                         Password = networkInterfaceUpdateVM.Password ?? "",
                         Timeout_S = IPADRESS_UPDATE_TIMEOUT_S,
                         IsProductInEmergencyUpgrade = pu.Code == 0, // uap_EMERGENCY_MODE_CODE
-                        ListeningPort = NetworkTools.GetFreePort(11000)
+                        ListeningPort = NetworkTools.GetFreePort(UdapEngine.ListenPort)
                     };
                     usedPorts.Add(request.ListeningPort); // Store port to unassign it later
 
@@ -96,7 +96,7 @@ namespace Allanor.RecoveryTool.Services
             UpdateStatusUpdated?.Invoke();
             var udapIPAddressUpdateResponse = LocalRequestHandler.SendSetIPAddressRequest(_logger, udapIPAddressUpdateRequest);
 
-            if (udapIPAddressUpdateResponse!.ErrorCode == 2) // 2 = uap_IP_SETTING_ERROR_CODE_LOGIN_FAIL
+            if (udapIPAddressUpdateResponse!.ErrorCode == UdapIPAddressUpdateResponse.EMPTY_PASSWORD_ERROR_CODE)
             {
                 productUpdateVM.StateDetails = attempDescription + " using admin credentials : sending request ...";
                 UpdateStatusUpdated?.Invoke();
@@ -106,7 +106,7 @@ namespace Allanor.RecoveryTool.Services
             }
 
             // A bad password ends the attempts, since retrying would send the same password again.
-            if (udapIPAddressUpdateResponse.ErrorCode == 1) // 1 = uap_IP_SETTING_ERROR_CODE_BAD_PASSWORD
+            if (udapIPAddressUpdateResponse.ErrorCode == UdapIPAddressUpdateResponse.INVALID_PASSWORD_ERROR_CODE)
             {
                 productUpdateVM.StateDetails = "Failed to update IP Address: Invalid password";
                 UpdateStatusUpdated?.Invoke();
@@ -158,7 +158,7 @@ namespace Allanor.RecoveryTool.Services
                 ListeningInterfaceIPAddress = updateRequest.InterfaceIPAddress,
                 ListeningInterfaceName = updateRequest.InterfaceName,
                 Timeout_S = IPADRESS_UPDATE_TIMEOUT_S,
-                ListeningPort = NetworkTools.GetFreePort(11000)
+                ListeningPort = NetworkTools.GetFreePort(UdapEngine.ListenPort)
             };
 
             var udapIPAddressFetchingResponse = LocalRequestHandler.GetIPAddress(_logger, udapDiscoveryRequest);

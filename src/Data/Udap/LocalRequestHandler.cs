@@ -47,7 +47,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                             Timeout_S = discoveryTimeout_S,
                             ListeningInterfaceName = upInterface.InterfaceName,
                             ListeningInterfaceIPAddress = upInterface.InterfaceIPAddress,
-                            ListeningPort = Tools.NetworkTools.GetFreePort(11000)
+                            ListeningPort = Tools.NetworkTools.GetFreePort(UdapEngine.ListenPort)
                         };
                         usedPorts.Add(udapDiscoveryRequest.ListeningPort);
                         var udapDiscoveryResponse = GetUdapDiscoveredItems(logger, udapDiscoveryRequest);
@@ -76,7 +76,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                                 Timeout_S = discoveryTimeout_S,
                                 ListeningInterfaceName = udapLocalDiscoveredItem.ListeningInterfaceName,
                                 ListeningInterfaceIPAddress = udapLocalDiscoveredItem.ListeningInterfaceIPAddress,
-                                ListeningPort = Tools.NetworkTools.GetFreePort(11000),
+                                ListeningPort = Tools.NetworkTools.GetFreePort(UdapEngine.ListenPort),
                                 MACAddress = udapLocalDiscoveredItem.MACAddress
                             };
                             usedPorts.Add(udapIPAddressFetchingRequest.ListeningPort);
@@ -176,7 +176,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                 var macDiscoveryFrame = GetMACDiscoveryFrame(logger, udapDiscoveryRequest.ListeningInterfaceIPAddress, udapDiscoveryRequest.ListeningPort);
                 try
                 {
-                    s.SendTo(macDiscoveryFrame, new IPEndPoint(IPAddress.Broadcast, 17784));
+                    s.SendTo(macDiscoveryFrame, new IPEndPoint(IPAddress.Broadcast, UdapEngine.UDAP_DEFAULT_PORT));
                 }
                 catch (SocketException ex)
                 {
@@ -239,10 +239,10 @@ namespace Allanor.RecoveryTool.Data.Udap
             udapEngine.UdapDatagram.setDestinationAddress(UdapDatagram.AdrEncoding.RAW, "", 0, true);
             udapEngine.UdapDatagram.setSourceAddress(UdapDatagram.AdrEncoding.UDP, sourcrIPAddress, Convert.ToUInt16(listeningPort));
             udapEngine.UdapDatagram.setSequenceNumber(0);
-            udapEngine.UdapDatagram.setType(Convert.ToUInt16("C001", 16));
+            udapEngine.UdapDatagram.setType(UdapEngine.UDAP_TYPE_UCP);
             udapEngine.UcpDatagram.Flags = Convert.ToByte(true);
-            udapEngine.UcpDatagram.InterfaceClassNumber = Convert.ToUInt32("00010001", 16);
-            udapEngine.UcpDatagram.MethodeNumber = 1;
+            udapEngine.UcpDatagram.InterfaceClassNumber = UcpDatagram.UAP_CLASS;
+            udapEngine.UcpDatagram.MethodeNumber = UdapEngine.UCP_METHOD_DISCOVER;
             return udapEngine.getBytes();
         }
 
@@ -251,7 +251,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             LocalDiscoveredItem? discoveredItem = null;
             var udapEngine = new UdapEngine(logger);
             udapEngine.setBytes(receivedData);
-            if (udapEngine.UcpDatagram.MethodeNumber == 1)
+            if (udapEngine.UcpDatagram.MethodeNumber == UdapEngine.UCP_METHOD_DISCOVER)
             {
                 if (udapEngine.UdapDatagram.AdresseDestination == localInterfaceIPAddress
                 || udapEngine.UdapDatagram.AdresseDestination == EmergencyUpgrageProductUdapDistination)
@@ -296,12 +296,12 @@ namespace Allanor.RecoveryTool.Data.Udap
             var udapDiscoveredItem = new LocalDiscoveredItem();
             foreach (var argument in arguments)
             {
-                switch (argument.Code)
+                switch ((ushort)argument.Code)
                 {
-                    case 2:
+                    case UdapTlv.ARGUMENT_DEVICE_NAME:
                         udapDiscoveredItem.Description = Encoding.UTF8.GetString(argument.Data);
                         break;
-                    case 3:
+                    case UdapTlv.ARGUMENT_DEVICE_TYPE_NAME:
                         var parser = new DeviceTypeNameParser();
                         parser.SplitInfo(Encoding.UTF8.GetString(argument.Data));
                         if (!string.IsNullOrEmpty(parser.Model.Trim()))
@@ -312,22 +312,22 @@ namespace Allanor.RecoveryTool.Data.Udap
                             udapDiscoveredItem.FirmwareExtension = parser.Extension;
                         }
                         break;                        
-                    case 5:
+                    case UdapTlv.ARGUMENT_IP_ADDRESS:
                         var ipAddress = new IPAddress(argument.Data);
                         udapDiscoveredItem.IPAddress = ipAddress.ToString();
                         break;
-                    case 7:
+                    case UdapTlv.ARGUMENT_GATEWAY:
                         var gateway = new IPAddress(argument.Data);
                         udapDiscoveredItem.IPGateway = gateway.ToString();
                         break;
-                    case 6:
+                    case UdapTlv.ARGUMENT_SUBNET_MASK:
                         var mask = new IPAddress(argument.Data);
                         udapDiscoveredItem.IPMask = mask.ToString();
                         break;
-                    case 4:
+                    case UdapTlv.ARGUMENT_DHCP:
                         udapDiscoveredItem.IsDhcpEnabled = Convert.ToBoolean(argument.Data[0]);
                         break;
-                    case 9:
+                    case UdapTlv.ARGUMENT_PRODUCT_CODE:
                         if (BitConverter.IsLittleEndian)
                         {
                             Array.Reverse(argument.Data);
@@ -336,10 +336,10 @@ namespace Allanor.RecoveryTool.Data.Udap
                         udapDiscoveredItem.Code = argument.Data.Length >= 2 ? BitConverter.ToUInt16(argument.Data, 0) : Convert.ToInt32(argument.Data[0]);
 
                         break;
-                    case 76:
+                    case UdapTlv.ARGUMENT_SERIAL_NUMBER:
                         udapDiscoveredItem.SerialNumber = Convert.ToString(Encoding.UTF8.GetString(argument.Data));
                         break;
-                    case 8:  // generale identifier.
+                    case UdapTlv.ARGUMENT_FIRMWARE_ID:  // generale identifier.
                         break;
                 }
             }
@@ -387,7 +387,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                 var macDiscoveryFrame = GetIPDiscoveryFrame(logger, udapIPAddressFetchingRequest.ListeningInterfaceIPAddress, udapIPAddressFetchingRequest.ListeningPort, udapIPAddressFetchingRequest.MACAddress);
                 try
                 {
-                    s.SendTo(macDiscoveryFrame, new IPEndPoint(IPAddress.Broadcast, 17784));
+                    s.SendTo(macDiscoveryFrame, new IPEndPoint(IPAddress.Broadcast, UdapEngine.UDAP_DEFAULT_PORT));
                 }
                 catch (SocketException ex)
                 {
@@ -404,7 +404,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                         {
                             var udapEngine = new UdapEngine(logger);
                             udapEngine.setBytes(rcv);
-                            if (udapEngine.UcpDatagram.MethodeNumber == 2)
+                            if (udapEngine.UcpDatagram.MethodeNumber == UdapEngine.UCP_METHOD_GET_IP)
                             {
                                 if (udapEngine.UdapDatagram.AdresseDestination == udapIPAddressFetchingRequest.ListeningInterfaceIPAddress
                                     || udapEngine.UdapDatagram.AdresseDestination == EmergencyUpgrageProductUdapDistination)
@@ -465,21 +465,21 @@ namespace Allanor.RecoveryTool.Data.Udap
             var udapIPAddressFetchingResponse = new UdapIPAddressFetchingResponse();
             foreach (var argument in arguments)
             {
-                switch (argument.Code)
+                switch ((ushort)argument.Code)
                 {
-                    case 5:
+                    case UdapTlv.ARGUMENT_IP_ADDRESS:
                         var ipAddress = new IPAddress(argument.Data);
                         udapIPAddressFetchingResponse.IPAddress = ipAddress.ToString();
                         break;
-                    case 7:
+                    case UdapTlv.ARGUMENT_GATEWAY:
                         var gateway = new IPAddress(argument.Data);
                         udapIPAddressFetchingResponse.IPGateway = gateway.ToString();
                         break;
-                    case 6:
+                    case UdapTlv.ARGUMENT_SUBNET_MASK:
                         var mask = new IPAddress(argument.Data);
                         udapIPAddressFetchingResponse.IPMask = mask.ToString();
                         break;
-                    case 4:
+                    case UdapTlv.ARGUMENT_DHCP:
                         udapIPAddressFetchingResponse.IsDhcpEnabled = Convert.ToBoolean(argument.Data[0]);
                         break;
                 }
@@ -512,10 +512,10 @@ namespace Allanor.RecoveryTool.Data.Udap
             udapEngine.UdapDatagram.setDestinationAddress(UdapDatagram.AdrEncoding.Ethernet, destinationMACAddress, 0, false);
             udapEngine.UdapDatagram.setSourceAddress(UdapDatagram.AdrEncoding.UDP, sourcrIPAddress, Convert.ToUInt16(listeningPort));
             udapEngine.UdapDatagram.setSequenceNumber(0);
-            udapEngine.UdapDatagram.setType(Convert.ToUInt16("C001", 16));
+            udapEngine.UdapDatagram.setType(UdapEngine.UDAP_TYPE_UCP);
             udapEngine.UcpDatagram.Flags = Convert.ToByte(true);
-            udapEngine.UcpDatagram.InterfaceClassNumber = Convert.ToUInt32("00010001", 16);
-            udapEngine.UcpDatagram.MethodeNumber = 2;
+            udapEngine.UcpDatagram.InterfaceClassNumber = UcpDatagram.UAP_CLASS;
+            udapEngine.UcpDatagram.MethodeNumber = UdapEngine.UCP_METHOD_GET_IP;
             return udapEngine.getBytes();
         }
 
@@ -530,7 +530,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                 AddIPAddressRequestToUdapArguments(ref ipUpdateFrame, udapIPAddressUpdateRequest);
                 try
                 {
-                    var bytes = s.SendTo(ipUpdateFrame, new IPEndPoint(IPAddress.Broadcast, 17784));
+                    var bytes = s.SendTo(ipUpdateFrame, new IPEndPoint(IPAddress.Broadcast, UdapEngine.UDAP_DEFAULT_PORT));
                     logger.LogDebug($"Send update request : bytes number {bytes} at {DateTime.Now.ToString()}");
                 }
                 catch (SocketException ex)
@@ -546,7 +546,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                     {
                         var udapEngine = new UdapEngine(logger);
                         udapEngine.setBytes(rcv);
-                        if ((udapEngine.UcpDatagram.MethodeNumber == 3)
+                        if ((udapEngine.UcpDatagram.MethodeNumber == UdapEngine.UCP_METHOD_SET_IP)
                             &&
                             (udapEngine.UdapDatagram.AdresseDestination == udapIPAddressUpdateRequest.InterfaceIPAddress
                             || udapEngine.UdapDatagram.AdresseDestination == EmergencyUpgrageProductUdapDistination)
@@ -583,7 +583,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             }
             if (udapIPAddressUpdateRequest.IsProductInEmergencyUpgrade)  // in case of product in Emergency product;  No response from the product.
             {
-                ipAddressUpdateResponse.ErrorCode = 0;
+                ipAddressUpdateResponse.ErrorCode = UdapIPAddressUpdateResponse.SUCCESS_CODE;
             }
 
             return ipAddressUpdateResponse;
@@ -592,13 +592,13 @@ namespace Allanor.RecoveryTool.Data.Udap
         public static byte[] GetIPUpdateFrame(ILogger logger, string sourcrIPAddress, int listeningPort, string productMACAddress)
         {
             var udapEngine = new UdapEngine(logger);
-            udapEngine.UdapDatagram.setDestinationAddress(UdapDatagram.AdrEncoding.Ethernet, productMACAddress, 17784, false);
+            udapEngine.UdapDatagram.setDestinationAddress(UdapDatagram.AdrEncoding.Ethernet, productMACAddress, UdapEngine.UDAP_DEFAULT_PORT, false);
             udapEngine.UdapDatagram.setSourceAddress(UdapDatagram.AdrEncoding.UDP, sourcrIPAddress, Convert.ToUInt16(listeningPort));
             udapEngine.UdapDatagram.setSequenceNumber(0);
-            udapEngine.UdapDatagram.setType(Convert.ToUInt16("C001", 16));
+            udapEngine.UdapDatagram.setType(UdapEngine.UDAP_TYPE_UCP);
             udapEngine.UcpDatagram.Flags = Convert.ToByte(true);
-            udapEngine.UcpDatagram.InterfaceClassNumber = Convert.ToUInt32("00010001", 16);
-            udapEngine.UcpDatagram.MethodeNumber = 3;
+            udapEngine.UcpDatagram.InterfaceClassNumber = UcpDatagram.UAP_CLASS;
+            udapEngine.UcpDatagram.MethodeNumber = UdapEngine.UCP_METHOD_SET_IP;
             return udapEngine.getBytes();
         }
 
@@ -611,12 +611,12 @@ namespace Allanor.RecoveryTool.Data.Udap
             var updateResponse = new UdapIPAddressUpdateResponse();
             foreach (var argument in arguments)
             {
-                switch (argument.Code)
+                switch ((ushort)argument.Code)
                 {
-                    case 11:
+                    case UdapTlv.ARGUMENT_ERROR_CODE:
                         updateResponse.ErrorCode = Convert.ToInt32(argument.Data[0]);
                         break;
-                    case 12:
+                    case UdapTlv.ARGUMENT_HASH_CODE:
                         updateResponse.HashCode = argument.Data;
                         break;
                 }
@@ -661,7 +661,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                 // Lengths count the UTF-8 bytes sent, not the characters.
                 var bytesArray = Encoding.UTF8.GetBytes(udapIPAddressRequest.UserName);
                 Array.Resize(ref buffer, buffer.Length + 2); ;   // TAG + USERLENGTH
-                buffer[index] = Convert.ToByte(0x000D);
+                buffer[index] = Convert.ToByte(UdapTlv.ARGUMENT_USERNAME);
                 index++;
                 buffer[index] = Convert.ToByte(bytesArray.Length);        // USERLENGTH  + MAXENTRYSIZE
                 index++;
@@ -679,7 +679,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             else
             {
                 Array.Resize(ref buffer, index + 2 );
-                buffer[index] = Convert.ToByte(0x000D);                                           //TAG + USERLENGTH
+                buffer[index] = Convert.ToByte(UdapTlv.ARGUMENT_USERNAME);                        //TAG + USERLENGTH
                 index++;
                 buffer[index] = Convert.ToByte(0);                                                //USERLENGTH  + MAXENTRYSIZE
                 index++;
@@ -702,7 +702,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                         }
                         var passwordHash = new MD5CryptoServiceProvider().ComputeHash(passwordAndHashCode);
                         Array.Resize(ref buffer, index + 2);                                      //TAG + PASSWORDLENGTH
-                        buffer[index] = Convert.ToByte(0x000E);
+                        buffer[index] = Convert.ToByte(UdapTlv.ARGUMENT_PASSWORD);
                         index++;
                         buffer[index] = Convert.ToByte(passwordHash.Length);
                         index++;
@@ -719,7 +719,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                     else
                     {
                         Array.Resize(ref buffer, index + 2);                                      //TAG + PASSWORDLENGTH
-                        buffer[index] = Convert.ToByte(0x000E);
+                        buffer[index] = Convert.ToByte(UdapTlv.ARGUMENT_PASSWORD);
                         index++;
                         buffer[index] = Convert.ToByte(passwordHexByte.Length);
                         index++;
@@ -738,7 +738,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                 else
                 {
                     Array.Resize(ref buffer, index + 2);                                      //TAG + PASSWORDLENGTH
-                    buffer[index] = Convert.ToByte(0x000E);
+                    buffer[index] = Convert.ToByte(UdapTlv.ARGUMENT_PASSWORD);
                     index++;
                     buffer[index] = Convert.ToByte(0);
                     index++;

@@ -285,7 +285,7 @@ namespace Allanor.RecoveryTool.Data.Udap
 
             if (UsernameUsed)
             {
-                Buf[i] = 0x0D; //ARGUMENT_USERNAME = 0x000D;
+                Buf[i] = (byte)ARGUMENT_USERNAME;
                 i++;
                 // Convert.ToByte throws when the username is longer than 255 bytes, because the
                 // TLV length field is one byte.
@@ -300,7 +300,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             }
             else
             {
-                Buf[i] = 0x0D; //ARGUMENT_USERNAME = 0x000D;
+                Buf[i] = (byte)ARGUMENT_USERNAME;
                 i++;
                 Buf[i] = 0x00; //longueur = 0
                 i++;
@@ -308,7 +308,7 @@ namespace Allanor.RecoveryTool.Data.Udap
 
             if (PasswordUsed)
             {
-                Buf[i] = 0x0E; //ARGUMENT_PASSWORD = 0x000E;
+                Buf[i] = (byte)ARGUMENT_PASSWORD;
                 i++;
                 Buf[i] = Convert.ToByte(Password.Length);
                 i++;
@@ -661,7 +661,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             Timeout_conv[1] = Convert.ToByte((timeout & 0x00FF0000) >> 16);
             Timeout_conv[0] = Convert.ToByte((timeout & 0xFF000000) >> 24);
 
-            Iden_arg[0] = 0x0F; // code argument0x0F
+            Iden_arg[0] = (byte)ARGUMENT_IDEN_PRODUCT;
             Iden_arg[1] = 0x04; //longueur de l'argument
             for (int i = 0; i <= 3; i++)
                 Iden_arg[i + 2] = Timeout_conv[i];
@@ -693,12 +693,12 @@ namespace Allanor.RecoveryTool.Data.Udap
                     i = 12;
                     break;
                 case ARGUMENT_USERNAME:
-                    Argument[13] = 0x0D;
+                    Argument[13] = (byte)ARGUMENT_USERNAME;
                     Argument[14] = Convert.ToByte(UserNameLength);
                     i = 15;
                     break;
                 case ARGUMENT_PASSWORD:
-                    Argument[15 + UserNameLength] = 0x0E;
+                    Argument[15 + UserNameLength] = (byte)ARGUMENT_PASSWORD;
                     Argument[16 + UserNameLength] = 0x10;
                     i = 17 + UserNameLength;
                     break;
@@ -825,12 +825,12 @@ namespace Allanor.RecoveryTool.Data.Udap
                     i = 14; //ok
                     break;
                 case ARGUMENT_USERNAME: //formats differents
-                    Argument[15] = 0x0D;
+                    Argument[15] = (byte)ARGUMENT_USERNAME;
                     Argument[16] = Convert.ToByte(UserNameLength);
                     i = 17;
                     break;
                 case ARGUMENT_PASSWORD:
-                    Argument[17 + UserNameLength] = 0x0E;
+                    Argument[17 + UserNameLength] = (byte)ARGUMENT_PASSWORD;
                     Argument[18 + UserNameLength] = 0x10;
 
                     i = 19 + UserNameLength;

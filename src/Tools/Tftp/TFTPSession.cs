@@ -204,7 +204,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                                             socket.SendTo(sendBytes, hostEndPoint);
                                             socket.ReceiveFrom(receivedBytes, ref replyEndPoint);
                                             hostEndPoint.Port = ((IPEndPoint)replyEndPoint).Port;
-                                            if (receivedBytes[1] == 5)
+                                            if (receivedBytes[1] == (byte)TFTPSession.OpCodes.Error)
                                             {
                                                 ErrorPacket errorPacket = _packetReader.ReadError(receivedBytes);
                                                 binaryReader.Close();
@@ -225,7 +225,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                                         }
                                     }
                                     while (!_packetReader.CompareBlocks(sendBytes, receivedBytes));
-                                    if (receivedBytes[1] != 5)
+                                    if (receivedBytes[1] != (byte)TFTPSession.OpCodes.Error)
                                     {
                                         try
                                         {
@@ -288,7 +288,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
                 {
                     binaryReader.Close();
                     socket.Close();
-                    TransferFailed?.Invoke(-1, ex.Message);
+                    TransferFailed?.Invoke(INTERNAL_TFTP_SESSION_ERROR, ex.Message);
                     Disconnected?.Invoke();
                     return false;
                 }
@@ -297,7 +297,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
             {
                 binaryReader.Close();
                 socket.Close();
-                TransferFailed?.Invoke(-1, ex.Message);
+                TransferFailed?.Invoke(INTERNAL_TFTP_SESSION_ERROR, ex.Message);
                 Disconnected?.Invoke();
                 return false;
             }
