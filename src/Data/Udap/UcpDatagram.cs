@@ -422,7 +422,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_DEVICE_NAME)
+                    if (item.Code == ARGUMENT_DEVICE_NAME)
                     {
                         sDeviceName = System.Text.Encoding.UTF8.GetString(item.Data);
                     }
@@ -439,7 +439,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_DEVICE_TYPE_NAME)
+                    if (item.Code == ARGUMENT_DEVICE_TYPE_NAME)
                     {
                         sDeviceName = System.Text.Encoding.UTF8.GetString(item.Data);
                     }
@@ -458,7 +458,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             byte[] Phrase;
             System.Text.StringBuilder Buffer = new StringBuilder();
             //Get data from the parsed arguments
-            Phrase = Arguments?.LastOrDefault(a => a.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_MAC_ADDRESS)?.Data;
+            Phrase = Arguments?.LastOrDefault(a => a.Code == ARGUMENT_MAC_ADDRESS)?.Data;
             if (Phrase == null)
                 return "";
             string Buf;
@@ -481,7 +481,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_DHCP)
+                    if (item.Code == ARGUMENT_DHCP)
                     {
                         DhcpEnabled = item.Data != null && item.Data.Length > 0 && item.Data[0] != 0x0;
                     }
@@ -500,7 +500,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_IP_ADDRESS)
+                    if (item.Code == ARGUMENT_IP_ADDRESS)
                     {
                         Adr = new IPAddress(item.Data);
                     }
@@ -518,7 +518,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_SUBNET_MASK)
+                    if (item.Code == ARGUMENT_SUBNET_MASK)
                     {
                         SubnetMask = getIp(item.Data);
                     }
@@ -535,7 +535,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_GATEWAY)
+                    if (item.Code == ARGUMENT_GATEWAY)
                     {
                         Gateway = getIp(item.Data);
                     }
@@ -567,7 +567,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_FIRMWARE_ID)
+                    if (item.Code == ARGUMENT_FIRMWARE_ID)
                     {
                         FirmwareId = System.Text.Encoding.UTF8.GetString(item.Data);
                     }
@@ -585,7 +585,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_PRODUCT_CODE)
+                    if (item.Code == ARGUMENT_PRODUCT_CODE)
                     {
                         // Big-endian 16-bit value, for example 0x01 0x2C gives 300. Returns -1
                         // when the TLV is absent or shorter than 2 bytes.
@@ -600,7 +600,7 @@ namespace Allanor.RecoveryTool.Data.Udap
 
         public Byte[] getHCode()
         {
-            return Arguments?.LastOrDefault(a => a.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_HASH_CODE)?.Data;
+            return Arguments?.LastOrDefault(a => a.Code == ARGUMENT_HASH_CODE)?.Data;
         }
 
         public bool IsSupported()
@@ -611,7 +611,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 foreach (UdapTlv item in Arguments)
                 {
-                    if (item.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_STANDARD_NDM)
+                    if (item.Code == ARGUMENT_STANDARD_NDM)
                     {
                         bsupported = System.Convert.ToBoolean(item.Data[0] == 0x0 ? false : true);
                     }
@@ -628,7 +628,7 @@ namespace Allanor.RecoveryTool.Data.Udap
         public int getErrorCode()
         {
             Byte[] Err = new byte[1];
-            Err = Arguments?.LastOrDefault(a => a.Code == Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_ERROR_CODE)?.Data;
+            Err = Arguments?.LastOrDefault(a => a.Code == ARGUMENT_ERROR_CODE)?.Data;
 
             if (Err == null)
             {
@@ -646,7 +646,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             else
                 EnableDhcp[0] = 0x0;
 
-            setArgument(Allanor.RecoveryTool.Data.Udap.UcpDatagram.ARGUMENT_DHCP, EnableDhcp);
+            setArgument(ARGUMENT_DHCP, EnableDhcp);
         }
 
         /// <summary>
