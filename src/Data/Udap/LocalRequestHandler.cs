@@ -63,7 +63,7 @@ namespace Allanor.RecoveryTool.Data.Udap
                 // Wait for all tasks to complete
                 Task.WaitAll(discoveryTasks.ToArray());
 
-                // Phase 2: Async IP Fetching with Task.WhenAll
+                // Async IP fetching with Task.WhenAll
                 List<Task> ipFetchTasks = new List<Task>();
                 foreach (var udapLocalDiscoveredItem in localDiscoveredItems)
                 {

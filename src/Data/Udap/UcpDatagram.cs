@@ -334,7 +334,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             int Longueur = Header.Length;
             Longueur += 33; // longueur de l'argument loc_CAT
 
-            Buf = new Byte[Longueur - 1 + 1];
+            Buf = new Byte[Longueur];
             int i = 0;
             int j = 0;
             for (j = 0; j <= Header.Length - 1; j++)
@@ -760,7 +760,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             // Expects a dotted IPv4 string. Each part must fit in a byte, or Convert.ToByte
             // throws.
             val = ipAddress.Split(delim.ToCharArray());
-            buf = new Byte[val.Length - 1 + 1];
+            buf = new Byte[val.Length];
 
             for (int i = 0; i <= val.Length - 1; i++)
             {

@@ -76,7 +76,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             int i = Header.Length;
             int j = Argument.Length;
 
-            Buf = new Byte[i + j - 1 + 1];
+            Buf = new Byte[i + j];
 
             int k = 0;
             for (k = 0; k <= i - 1; k++)
