@@ -97,7 +97,7 @@ namespace Allanor.RecoveryTool.Components.Pages
 
             // Replaces the list, so the grid starts from the first page and the total is taken
             // from the new count.
-            _products = await _discoveryService.GetLocalDiscoveredProductsAsync(); ;
+            _products = await _discoveryService.GetLocalDiscoveredProductsAsync();
             _currentPage = 0;
             _totalSize = _products.Count();
 

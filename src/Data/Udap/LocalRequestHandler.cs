@@ -628,7 +628,7 @@ namespace Allanor.RecoveryTool.Data.Udap
         {
             int index = buffer.Length;
             // Arguments length is : IPADDRESS + MASK + GATEWAY + FLAGS = 13size
-            Array.Resize(ref buffer, buffer.Length + 13); ;
+            Array.Resize(ref buffer, buffer.Length + 13);
             var bytes = udapIPAddressRequest.NewIPAddress.GetAddressBytes();
             for (int i = 0; i <= 3; i++)
             {
@@ -660,7 +660,7 @@ namespace Allanor.RecoveryTool.Data.Udap
             {
                 // Lengths count the UTF-8 bytes sent, not the characters.
                 var bytesArray = Encoding.UTF8.GetBytes(udapIPAddressRequest.UserName);
-                Array.Resize(ref buffer, buffer.Length + 2); ;   // TAG + USERLENGTH
+                Array.Resize(ref buffer, buffer.Length + 2);     // TAG + USERLENGTH
                 buffer[index] = Convert.ToByte(UdapTlv.ARGUMENT_USERNAME);
                 index++;
                 buffer[index] = Convert.ToByte(bytesArray.Length);        // USERLENGTH  + MAXENTRYSIZE

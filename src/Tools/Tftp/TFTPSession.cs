@@ -155,7 +155,7 @@ namespace Allanor.RecoveryTool.Tools.Tftp
 
 
             BinaryReader binaryReader = new BinaryReader(fs);
-            TFTPSession.OpCodes opCodes = (TFTPSession.OpCodes)0;
+            TFTPSession.OpCodes opCodes;
             IPEndPoint hostEndPoint = new IPEndPoint(Host, 69);
             EndPoint replyEndPoint = hostEndPoint;
             Socket socket = new Socket(hostEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
